@@ -6,4 +6,6 @@ public static class UImats {
 	public static Material matUIItem;
 	public static Material matUIItemOutline;
 	public static Material matUIButton;
+	public static Material matUIOtherGames;
+	public static Material matUIOtherGamesOutline;
 }

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine.SceneManagement;
 
 using System.Collections.Generic;
-using Facebook;
 
 
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UnityEngine.UI;
 using TMPro;
 using DarkTonic.MasterAudio;
 using PathologicalGames;

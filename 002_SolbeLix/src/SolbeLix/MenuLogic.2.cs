@@ -367,27 +367,27 @@ namespace SolbeLix
                 MenuStone stone = menuStones[x];
                 if (stone != null)
                 {
-                    stone.trans.Translate(stone.direction.x * deltaTime, stone.direction.y * deltaTime, 0f);
+                    stone.trans.Translate(stone.direction.x * deltaTime, stone.direction.y * deltaTime, 0f, Space.World);
                     // A stone that leaves the box is moved back onto the edge and that velocity
                     // component is flipped, so it bounces instead of drifting out.
                     if (stone.trans.position.x < 498.24f)
                     {
-                        stone.trans.Translate(498.24f - stone.trans.position.x, 0f, 0f);
+                        stone.trans.Translate(498.24f - stone.trans.position.x, 0f, 0f, Space.World);
                         stone.direction = new Vector2(0f - stone.direction.x, stone.direction.y);
                     }
                     else if (stone.trans.position.x > 501.76f)
                     {
-                        stone.trans.Translate(501.76f - stone.trans.position.x, 0f, 0f);
+                        stone.trans.Translate(501.76f - stone.trans.position.x, 0f, 0f, Space.World);
                         stone.direction = new Vector2(0f - stone.direction.x, stone.direction.y);
                     }
                     if (stone.trans.position.y < -1.3f)
                     {
-                        stone.trans.Translate(0f, -1.3f - stone.trans.position.y, 0f);
+                        stone.trans.Translate(0f, -1.3f - stone.trans.position.y, 0f, Space.World);
                         stone.direction = new Vector2(stone.direction.x, 0f - stone.direction.y);
                     }
                     else if (stone.trans.position.y > 1.3f)
                     {
-                        stone.trans.Translate(0f, 1.3f - stone.trans.position.y, 0f);
+                        stone.trans.Translate(0f, 1.3f - stone.trans.position.y, 0f, Space.World);
                         stone.direction = new Vector2(stone.direction.x, 0f - stone.direction.y);
                     }
                     stone.trans.Rotate(stone.rotation);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using DG.Tweening;
-using Facebook;
 
 using SolbeLix;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using PathologicalGames;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 using SolbeLix;
-using tk2dRuntime.TileMap;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 

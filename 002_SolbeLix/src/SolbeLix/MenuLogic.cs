@@ -1,5 +1,4 @@
 using System.Collections;
-using CodeStage.AntiCheat.Storage;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
@@ -9,7 +8,6 @@ using System.Linq;
 using UnityEngine;
 using VoxelBusters.NativePlugins;
 using TMPro;
-using Facebook.Unity;
 using DG.Tweening;
 
 namespace SolbeLix

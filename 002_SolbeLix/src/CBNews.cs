@@ -1,0 +1,40 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+
+/// <summary>
+/// A CBNews is a news item of the backend.
+/// </summary>
+[System.Serializable]
+public class CBNews {
+	long _id;
+
+
+	public CBNews() {}
+
+
+	public long id {
+		get { return _id; }
+	}
+
+
+	#region CBBackendSerialization methods
+
+
+	public virtual void fromJson( string jsonString ) {
+		fromHashtable( jsonString.hashtableFromJson() );
+	}
+
+
+	public virtual void fromHashtable( Hashtable params2 ) {
+		if( params2 != null ) {
+			if( params2.ContainsKey( "Id" ) && params2["Id"] != null ) {
+				long.TryParse( params2["Id"].ToString(), out _id );
+			}
+		}
+	}
+
+
+	#endregion
+}

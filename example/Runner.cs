@@ -1,0 +1,311 @@
+// The start: runs the scenes frame by frame and feeds them the commands of a session (see
+// README): wait, key, stick, tap, press, click, type, call, show, fb.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine;
+
+namespace SolbeLix.Example
+{
+	public class Runner
+	{
+		readonly TextWriter output;
+		readonly List<KeyValuePair<FieldInfo, Delegate>> listening = new List<KeyValuePair<FieldInfo, Delegate>>();
+		object listeningTarget;
+
+		public Runner(TextWriter output, Settings settings)
+		{
+			this.output = output;
+			Scenes.Register(settings);
+			EngineHost.LoadScene(0);
+		}
+
+		public void Run(TextReader commands)
+		{
+			string line;
+			while ((line = commands.ReadLine()) != null && !EngineHost.QuitRequested)
+			{
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#"))
+					continue;
+				output.WriteLine("> " + line);
+				Execute(line);
+			}
+		}
+
+		public void Execute(string line)
+		{
+			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			string rest = words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1).Trim() : string.Empty;
+			switch (words[0])
+			{
+				case "wait":
+					EngineHost.Run(Number(words[1]));
+					break;
+				case "key":
+					EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
+					EngineHost.Step();
+					break;
+				case "stick":
+					EngineHost.SetAxis("Horizontal", Number(words[1]));
+					EngineHost.SetAxis("Vertical", Number(words[2]));
+					EngineHost.Step();
+					break;
+				case "tap":
+					EngineHost.Touch(Number(words[1]), Number(words[2]));
+					EngineHost.Step();
+					break;
+				case "press":
+					Press(words[1], words.Length > 2 ? rest.Substring(words[1].Length).Trim() : null);
+					break;
+				case "click":
+					Click(rest);
+					break;
+				case "type":
+					Type(words[1], words.Length > 2 ? rest.Substring(words[1].Length).Trim() : string.Empty);
+					break;
+				case "call":
+					Call(words[1], words.Skip(2).ToArray());
+					break;
+				case "fb":
+					FB.HostIdentity = words.Length > 1 ? words[1] : null;
+					break;
+				case "show":
+					Show();
+					break;
+				default:
+					output.WriteLine("unknown command: " + words[0]);
+					break;
+			}
+		}
+
+		static float Number(string text)
+		{
+			return float.Parse(text, CultureInfo.InvariantCulture);
+		}
+
+		static GameObject MenuLogicObject()
+		{
+			return MenuLogic.instance.gameObject;
+		}
+
+		/// <summary>A scene button bound to MenuLogic: a message to its object.</summary>
+		void Press(string method, string arg)
+		{
+			if (MenuLogic.instance == null)
+			{
+				output.WriteLine("no menu in this scene yet");
+				return;
+			}
+			if (arg == null)
+				MenuLogicObject().SendMessage(method);
+			else
+			{
+				int number;
+				MenuLogicObject().SendMessage(method, int.TryParse(arg, out number) ? (object)number : arg);
+			}
+			EngineHost.Step();
+		}
+
+		void Click(string path)
+		{
+			GameObject go = GameObject.Find(path);
+			tk2dUIItem item = go != null ? go.GetComponent<tk2dUIItem>() : null;
+			if (item == null)
+			{
+				output.WriteLine("no button at " + path);
+				return;
+			}
+			item.SimulateClick();
+			EngineHost.Step();
+		}
+
+		void Type(string field, string text)
+		{
+			FieldInfo info = typeof(MenuLogic).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+			tk2dUITextInput input = info != null ? info.GetValue(MenuLogic.instance) as tk2dUITextInput : null;
+			if (input == null)
+			{
+				output.WriteLine("no text input " + field);
+				return;
+			}
+			input.Text = text;
+		}
+
+		/// <summary>
+		/// A caller's public call on the scene's component: prints what it returns and, once, the
+		/// first callback it raises; the printing handlers are then taken off again.
+		/// </summary>
+		void Call(string target, string[] args)
+		{
+			int dot = target.LastIndexOf('.');
+			string typeName = target.Substring(0, dot);
+			string methodName = target.Substring(dot + 1);
+			Component component = FindComponent(typeName);
+			if (component == null)
+			{
+				output.WriteLine("no component " + typeName);
+				return;
+			}
+			MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+				.FirstOrDefault(m => m.Name == methodName && !m.IsGenericMethod && m.GetParameters().Length == args.Length
+					&& m.GetParameters().All(p => Convertible(p.ParameterType)));
+			if (method == null)
+			{
+				output.WriteLine("no method " + methodName + " with " + args.Length + " arguments");
+				return;
+			}
+			object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+			StopListening();
+			Listen(component);
+			object result = method.Invoke(component, values);
+			if (method.ReturnType != typeof(void))
+				output.WriteLine("returned " + Format(result));
+			EngineHost.Step();
+		}
+
+		static bool Convertible(Type type)
+		{
+			return type == typeof(string) || type.IsPrimitive || type.IsEnum || type == typeof(Hashtable) || type == typeof(byte[]) || type == typeof(CBUser);
+		}
+
+		static object Convert(string text, Type type)
+		{
+			if (type == typeof(string))
+				return text == "\"\"" ? string.Empty : text;
+			if (type.IsEnum)
+				return Enum.Parse(type, text);
+			if (type == typeof(Hashtable))
+				return text.hashtableFromJson();
+			if (type == typeof(byte[]))
+				return Encoding.UTF8.GetBytes(text);
+			if (type == typeof(CBUser))
+				return text == "me" ? CBManager.instance.loggedUser : new CBUser(text);
+			return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+		}
+
+		static Component FindComponent(string typeName)
+		{
+			foreach (GameObject root in EngineHost.SceneRoots())
+			{
+				foreach (Component c in root.GetComponentsInChildren<Component>(true))
+				{
+					if (c.GetType().Name == typeName)
+						return c;
+				}
+			}
+			return null;
+		}
+
+		void Listen(Component component)
+		{
+			listeningTarget = component;
+			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if (!typeof(Delegate).IsAssignableFrom(field.FieldType) || !field.Name.StartsWith("On"))
+					continue;
+				MethodInfo invoke = field.FieldType.GetMethod("Invoke");
+				ParameterExpression[] parameters = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToArray();
+				Expression body = Expression.Call(Expression.Constant(this), typeof(Runner).GetMethod("Heard", BindingFlags.Instance | BindingFlags.NonPublic),
+					Expression.Constant(field.Name),
+					Expression.NewArrayInit(typeof(object), parameters.Select(p => Expression.Convert(p, typeof(object)))));
+				Delegate handler = Expression.Lambda(field.FieldType, body, parameters).Compile();
+				field.SetValue(component, Delegate.Combine((Delegate)field.GetValue(component), handler));
+				listening.Add(new KeyValuePair<FieldInfo, Delegate>(field, handler));
+			}
+		}
+
+		void Heard(string name, object[] args)
+		{
+			output.WriteLine(name + "(" + string.Join(", ", args.Select(Format)) + ")");
+			StopListening();
+		}
+
+		void StopListening()
+		{
+			foreach (KeyValuePair<FieldInfo, Delegate> pair in listening)
+			{
+				pair.Key.SetValue(listeningTarget, Delegate.Remove((Delegate)pair.Key.GetValue(listeningTarget), pair.Value));
+			}
+			listening.Clear();
+		}
+
+		static string Format(object value)
+		{
+			if (value == null)
+				return "null";
+			if (value is string)
+				return "\"" + value + "\"";
+			if (value is byte[] bytes)
+				return "byte[" + bytes.Length + "]";
+			if (value is Hashtable table)
+				return table.toJson();
+			if (value is Array array)
+				return "[" + string.Join(", ", array.Cast<object>().Select(Format)) + "]";
+			Type type = value.GetType();
+			if (type.IsPrimitive || type.IsEnum)
+				return value.ToString();
+			IEnumerable<string> properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public)
+				.Where(p => p.GetIndexParameters().Length == 0)
+				.Select(p => p.Name + "=" + FormatShallow(p.GetValue(value)));
+			return type.Name + "{" + string.Join(", ", properties) + "}";
+		}
+
+		static string FormatShallow(object value)
+		{
+			if (value is CBUser user)
+				return "CBUser{id=" + user.id + ", username=" + user.username + "}";
+			return Format(value);
+		}
+
+		/// <summary>
+		/// The screen: the texts inside each active camera's view, top to bottom, and in play the
+		/// gems with their screen positions.
+		/// </summary>
+		void Show()
+		{
+			List<GameObject> roots = EngineHost.SceneRoots().ToList();
+			foreach (Camera camera in roots.SelectMany(r => r.GetComponentsInChildren<Camera>()).Where(c => c.enabled))
+			{
+				float halfHeight = camera.orthographicSize;
+				float halfWidth = halfHeight * camera.aspect;
+				Vector3 center = camera.transform.position;
+				output.WriteLine("[" + camera.name + "]");
+				var texts = roots.SelectMany(r => r.GetComponentsInChildren<TextMeshPro>())
+					.Where(t => !string.IsNullOrEmpty(t.text) && t.color.a > 0.01f)
+					.Select(t => new { t, p = t.transform.position })
+					.Where(x => Math.Abs(x.p.x - center.x) <= halfWidth && Math.Abs(x.p.y - center.y) <= halfHeight)
+					.OrderByDescending(x => Math.Round(x.p.y, 3)).ThenBy(x => x.p.x);
+				foreach (var x in texts)
+				{
+					tk2dUIItem item = x.t.transform.parent != null ? x.t.transform.parent.GetComponent<tk2dUIItem>() : null;
+					string focus = item != null && item.IsSelected ? "* " : "  ";
+					output.WriteLine(focus + PathOf(x.t.transform) + ": " + x.t.text.Replace("\n", "\\n"));
+				}
+				if (camera.name == "GameCamera")
+				{
+					foreach (Transform gem in roots.SelectMany(r => r.GetComponentsInChildren<Transform>()).Where(t => t.name.StartsWith("Stone") && t.parent != null && t.parent.name == "Prefabs"))
+					{
+						Vector3 screen = camera.WorldToScreenPoint(gem.position);
+						output.WriteLine(string.Format(CultureInfo.InvariantCulture, "  gem {0} at {1:0} {2:0}", gem.name, screen.x, screen.y));
+					}
+				}
+			}
+		}
+
+		static string PathOf(Transform t)
+		{
+			string path = t.name;
+			for (Transform p = t.parent; p != null; p = p.parent)
+				path = p.name + "/" + path;
+			return path;
+		}
+	}
+}
