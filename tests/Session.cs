@@ -20,10 +20,11 @@ namespace SolbeLix.Tests
 		public readonly WebService.Server Server;
 		readonly StringWriter output = new StringWriter();
 		readonly Runner runner;
-		readonly bool ownServer;
+		readonly bool ownServer, ownPrefs;
 
 		public Session(string prefsFile = null, WebService.Server server = null, bool online = true)
 		{
+			ownPrefs = prefsFile == null;
 			PrefsFile = prefsFile ?? Path.Combine(Path.GetTempPath(), "solbelix-" + Guid.NewGuid().ToString("N") + ".prefs");
 			Settings settings = new Settings { ServerUrl = "http://127.0.0.1:9/" };
 			if (online)
@@ -72,6 +73,8 @@ namespace SolbeLix.Tests
 			EngineHost.Shutdown();
 			if (ownServer)
 				Server.Stop();
+			if (ownPrefs)
+				File.Delete(PrefsFile);
 		}
 	}
 }
