@@ -20,6 +20,11 @@ namespace SolbeLix.Tests
 				Assert.Contains("MenuMain/BtnNewGame/Text: New game", screen);
 				Assert.DoesNotContain("MenuLanguages", screen);
 			}
+			// A key ends the splash before its 5 s.
+			using (Session s = new Session())
+			{
+				Assert.Contains("TextEN: English", s.Do("wait 1\nkey Return\nwait 2\nshow"));
+			}
 		}
 
 		[Fact]
