@@ -2,6 +2,7 @@
 // Init answers at once. Login answers like the log-in dialog: with the identity the host names
 // (FB.HostIdentity) it logs in with the access token "fb-token-<identity>", with none it ends
 // not logged in (cancelled). The session is kept in PlayerPrefs, so a next run starts logged in.
+// A test's FB.HostError makes the dialog fail with that error.
 using System;
 using UnityEngine;
 
@@ -33,10 +34,8 @@ public static class FB
 	/// dialog is cancelled.</summary>
 	public static string HostIdentity;
 
-	/// <summary>When set by the host, the log-in dialog fails with this error instead.</summary>
+	/// <summary>When set (by a test), the log-in dialog fails with this error instead.</summary>
 	public static string HostError;
-
-	public static bool IsInitialized { get; private set; }
 
 	public static bool IsLoggedIn
 	{
@@ -50,7 +49,6 @@ public static class FB
 
 	public static void Init(Facebook.InitDelegate onInitComplete, Facebook.HideUnityDelegate onHideUnity = null, string authResponse = null)
 	{
-		IsInitialized = true;
 		if (onInitComplete != null) onInitComplete();
 	}
 

@@ -1,5 +1,5 @@
 // Stand-in for the audio manager plug-in (namespace DarkTonic.MasterAudio): no sound is made; it
-// keeps the volumes, the playlist clip and a record of the sounds played, quietly.
+// keeps the volumes and the playlist clip.
 using UnityEngine;
 
 namespace DarkTonic.MasterAudio
@@ -13,8 +13,6 @@ namespace DarkTonic.MasterAudio
 		static float fadeFrom = 1f, fadeTo = 1f, fadeStart, fadeSeconds;
 
 		public static string CurrentPlaylistClip { get; private set; }
-		public static string LastSoundPlayed { get; private set; }
-		public static int SoundsPlayed { get; private set; }
 
 		public static float PlaylistMasterVolume
 		{
@@ -40,10 +38,7 @@ namespace DarkTonic.MasterAudio
 
 		public static bool PlaySoundAndForget(string sType, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f, string variationName = null)
 		{
-			if (string.IsNullOrEmpty(sType)) return false;
-			LastSoundPlayed = sType;
-			SoundsPlayed++;
-			return true;
+			return !string.IsNullOrEmpty(sType);
 		}
 
 		public static bool TriggerPlaylistClip(string clipName)

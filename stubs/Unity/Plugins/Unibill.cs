@@ -3,6 +3,8 @@
 // localized prices) beside the program. Nothing is ever paid: a purchase's dialog ends cancelled
 // by the user after DialogSeconds, and a restore finds nothing. Only a test's own call
 // (TestCompletePurchase, TestRefund, TestFailPending) completes, refunds or fails a purchase.
+// Without the catalog file the store can't be reached and Initialise never answers; an
+// unreadable catalog answers CRITICAL_ERROR.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -78,6 +80,10 @@ public static class Unibiller
 {
 	public const string CatalogFileName = "UnibillCatalog.json";
 
+	/// <summary>The store's catalog (set by the host); null: UnibillCatalog.json beside the
+	/// program.</summary>
+	public static string CatalogPath;
+
 	/// <summary>How long the purchase dialog stays open (game seconds) before it is cancelled.</summary>
 	public static float DialogSeconds = 1f;
 
@@ -114,13 +120,18 @@ public static class Unibiller
 		return items.Find(i => i.Id == id);
 	}
 
-	/// <summary>Reads the catalog and answers onBillerReady: SUCCESS, or CRITICAL_ERROR without
-	/// a readable catalog.</summary>
+	/// <summary>Reads the catalog and answers onBillerReady: SUCCESS, or CRITICAL_ERROR with an
+	/// unreadable catalog; without a catalog file (no store reached) it doesn't answer.</summary>
 	public static void Initialise()
 	{
 		items.Clear();
 		ready = false;
-		string path = Path.Combine(AppContext.BaseDirectory, CatalogFileName);
+		string path = CatalogPath ?? Path.Combine(AppContext.BaseDirectory, CatalogFileName);
+		if (!File.Exists(path))
+		{
+			Debug.Log("Unibill: no store reached (no catalog at " + path + ")");
+			return;
+		}
 		try
 		{
 			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path)))
@@ -138,7 +149,7 @@ public static class Unibiller
 		catch (Exception e)
 		{
 			items.Clear();
-			Debug.LogError("Unibill: no catalog at " + path + ": " + e.Message);
+			Debug.LogError("Unibill: unreadable catalog at " + path + ": " + e.Message);
 		}
 		Raise(onBillerReady, ready ? UnibillState.SUCCESS : UnibillState.CRITICAL_ERROR);
 	}
