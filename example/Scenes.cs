@@ -84,6 +84,7 @@ namespace SolbeLix.Example
 			Button(main, "BtnOtherGames", 0f, -0.45f, "RequestOtherGames", "OTHERGAMES");
 			Button(main, "BtnExit", 0f, -0.6f, "RequestExit", "EXIT");
 			Obj("Fade", main, 0f, 0f).AddComponent<OutOfScreenFadeOut>().centerX = -1.74f;
+			Obj("Background", main.Find("Fade"), 0f, 0f, 0.1f).AddComponent<tk2dSlicedSprite>();
 
 			Transform languages = MenuScreen("MenuLanguages", sm, true);
 			languages.gameObject.AddComponent<tk2dUIScrollableArea>();
@@ -103,6 +104,10 @@ namespace SolbeLix.Example
 			tk2dUIScrollbar music = Scrollbar(options, "MusicLevel", 0.3f, 0.3f);
 			Label("SFXLabel", options, -0.5f, 0.1f, "EFFECTS");
 			tk2dUIScrollbar sfx = Scrollbar(options, "SFXLevel", 0.3f, 0.1f);
+			music.sendMessageTarget = menuLogicObject;
+			music.SendMessageOnScrollMethodName = "MusicLevelChanged";
+			sfx.sendMessageTarget = menuLogicObject;
+			sfx.SendMessageOnScrollMethodName = "SFXLevelChanged";
 			Button(options, "BtnLanguages", 0f, -0.1f, "RequestLanguages", "LANGUAGES");
 			Button(options, "BtnAccount", 0f, -0.25f, "RequestAccountOptions", "ACCOUNT");
 			Button(options, "BtnReturn", 0f, -0.6f, "ReturnToMainMenu", "RETURN");
@@ -238,6 +243,10 @@ namespace SolbeLix.Example
 			Transform otherGames = MenuScreen("MenuOtherGames", sm, false);
 			otherGames.gameObject.AddComponent<tk2dUIScrollableArea>();
 			Transform otherContent = Obj("Content", otherGames, 0f, 0f).transform;
+			tk2dUIScrollableArea otherArea = otherGames.GetComponent<tk2dUIScrollableArea>();
+			otherArea.scrollAxes = tk2dUIScrollableArea.Axes.XAxis;
+			otherArea.contentContainer = otherContent.gameObject;
+			otherArea.VisibleAreaLength = 2.35f;
 			Button(otherGames, "BtnReturn", 0f, -0.6f, "ReturnToMainMenu", "RETURN");
 
 			// Panels over the screens: parked off screen, slid in by the code.
@@ -457,6 +466,9 @@ namespace SolbeLix.Example
 			GameObject fbFriend = Template(menus, "NewFBFriend");
 			RowTexts(fbFriend.transform, "1User");
 			Bind(Obj("BtnAdd", fbFriend.transform, 1f, 0f).AddComponent<tk2dUIItem>(), null);
+			tk2dUIItem otherGame = Template(menus, "OtherGame").AddComponent<tk2dUIItem>();
+			otherGame.Selectable = tk2dUIItem.SelectableUI.OtherGames;
+			Text("Name", otherGame.transform, 0f, 0f, "");
 		}
 
 		static GameObject Template(SpawnPool pool, string name)

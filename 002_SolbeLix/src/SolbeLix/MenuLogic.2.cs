@@ -260,6 +260,10 @@ namespace SolbeLix
             {
                 MenuCameraCam.orthographicSize = 1.777444f * screenFactor;
             }
+            // A menu panel is whole while its centre is in the menu camera's view and fades out
+            // over the next half width, gone once it is wholly out of view.
+            OutOfScreenFadeOut.startDiff = MenuCameraCam.orthographicSize * MenuCameraCam.aspect;
+            OutOfScreenFadeOut.endDiff = 2f * OutOfScreenFadeOut.startDiff;
             GameTitleTrans.Find("PointsInfo").localPosition = new Vector3(0f, MenuCameraCam.orthographicSize - 1f, 0f);
             GameCamera.GetComponent<Camera>().orthographicSize = 133.33333f * screenFactor;
             float scaleFactor = 1.3333334f * screenFactor;
@@ -510,7 +514,7 @@ namespace SolbeLix
                         if (ActiveUIITem != item2)
                         {
                             MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
-                            ActiveUIITem.Exit();
+                            if (ActiveUIITem != null) ActiveUIITem.Exit();
                             ActiveUIITem = item2;
                             ActiveUIITem.Select();
                         }
@@ -521,7 +525,7 @@ namespace SolbeLix
                         if (ActiveUIITem != item2)
                         {
                             MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
-                            ActiveUIITem.Exit();
+                            if (ActiveUIITem != null) ActiveUIITem.Exit();
                             ActiveUIITem = item2;
                             ActiveUIITem.Select();
                         }

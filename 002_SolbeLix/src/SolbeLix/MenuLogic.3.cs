@@ -52,7 +52,7 @@ namespace SolbeLix
 						if (ActiveUIITem != candidate)
 						{
 							MasterAudio.PlaySoundAndForget("Click");
-							ActiveUIITem.Exit();
+							if (ActiveUIITem != null) ActiveUIITem.Exit();
 							ActiveUIITem = candidate;
 							ActiveUIITem.Select();
 						}
@@ -63,7 +63,7 @@ namespace SolbeLix
 						if (ActiveUIITem != candidate)
 						{
 							MasterAudio.PlaySoundAndForget("Click");
-							ActiveUIITem.Exit();
+							if (ActiveUIITem != null) ActiveUIITem.Exit();
 							ActiveUIITem = candidate;
 							ActiveUIITem.Select();
 						}
@@ -693,10 +693,10 @@ namespace SolbeLix
 		{
 			if (paused == true && menuTransition == false)
 			{
-				// The rating prompt can switch the menu to RateApp. In that case the game does not
-				// start, and the player must press New Game again.
+				// The rating prompt can start the slide to RateApp (menuTransition is set at once). In
+				// that case the game does not start, and the player must press New Game again.
 				UniRate.Instance.PromptIfShouldDo();
-				if (currentMenu == UIGroup.RateApp)
+				if (menuTransition)
 				{
 					return;
 				}

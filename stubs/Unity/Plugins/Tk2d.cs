@@ -58,7 +58,8 @@ public class tk2dSlicedSprite : tk2dBaseSprite
 
 /// <summary>
 /// A clickable item. The scene names a target and a method (sendMessageTarget,
-/// SendMessageOnClickMethodName); a click raises OnClick and OnClickUIItem and sends that message.
+/// SendMessageOnClickMethodName); a click raises OnClick and OnClickUIItem and sends that message
+/// with the item (a handler may take it or not).
 /// Select/Exit move the gamepad focus onto and off the item.
 /// </summary>
 public class tk2dUIItem : MonoBehaviour
@@ -113,7 +114,7 @@ public class tk2dUIItem : MonoBehaviour
 		if (OnClickUIItem != null) OnClickUIItem(this);
 		if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnClickMethodName))
 		{
-			sendMessageTarget.SendMessage(SendMessageOnClickMethodName);
+			sendMessageTarget.SendMessage(SendMessageOnClickMethodName, this);
 		}
 		return true;
 	}
