@@ -24,14 +24,14 @@ namespace SolbeLix.Example
 				{
 					case "--prefs": prefs = args[++i]; break;
 					case "--server": server = args[++i]; startServer = false; break;
-					case "--no-server": server = "http://127.0.0.1:9/"; startServer = false; break;
+					case "--no-server": server = "http://server.invalid/"; startServer = false; break;
 					default: session = args[i]; break;
 				}
 			}
 			WebService.Server service = null;
 			if (startServer)
 			{
-				service = new WebService.Server(Path.Combine(AppContext.BaseDirectory, "Data", "OtherGamesInfo.txt"));
+				service = new WebService.Server(otherGamesInfoPath: Path.Combine(AppContext.BaseDirectory, "Data", "OtherGamesInfo.txt"));
 				service.Start(0);
 				server = service.Url;
 			}

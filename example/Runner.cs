@@ -154,41 +154,80 @@ namespace SolbeLix.Example
 				output.WriteLine("no component " + typeName);
 				return;
 			}
-			MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-				.FirstOrDefault(m => m.Name == methodName && !m.IsGenericMethod && m.GetParameters().Length == args.Length
-					&& m.GetParameters().All(p => Convertible(p.ParameterType)));
+			// The first overload whose parameters all take the words (a number, an enum name, a
+			// JSON object for a data class, "me" for the logged user...).
+			MethodInfo method = null;
+			object[] values = null;
+			foreach (MethodInfo m in component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+				.Where(m => m.Name == methodName && !m.IsGenericMethod && m.GetParameters().Length == args.Length))
+			{
+				ParameterInfo[] parameters = m.GetParameters();
+				object[] converted = new object[args.Length];
+				bool ok = true;
+				for (int i = 0; i < args.Length && ok; i++)
+					ok = TryConvert(args[i], parameters[i].ParameterType, out converted[i]);
+				if (ok)
+				{
+					method = m;
+					values = converted;
+					break;
+				}
+			}
 			if (method == null)
 			{
-				output.WriteLine("no method " + methodName + " with " + args.Length + " arguments");
+				output.WriteLine("no method " + methodName + " taking " + string.Join(" ", args));
 				return;
 			}
-			object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
 			StopListening();
 			Listen(component);
 			object result = method.Invoke(component, values);
 			if (method.ReturnType != typeof(void))
+			{
+				// A call that returns its answer raises no callback: nothing stays subscribed.
+				StopListening();
 				output.WriteLine("returned " + Format(result));
+			}
 			EngineHost.Step();
 		}
 
-		static bool Convertible(Type type)
+		static bool TryConvert(string text, Type type, out object value)
 		{
-			return type == typeof(string) || type.IsPrimitive || type.IsEnum || type == typeof(Hashtable) || type == typeof(byte[]) || type == typeof(CBUser);
-		}
-
-		static object Convert(string text, Type type)
-		{
+			value = null;
 			if (type == typeof(string))
-				return text == "\"\"" ? string.Empty : text;
-			if (type.IsEnum)
-				return Enum.Parse(type, text);
-			if (type == typeof(Hashtable))
-				return text.hashtableFromJson();
-			if (type == typeof(byte[]))
-				return Encoding.UTF8.GetBytes(text);
-			if (type == typeof(CBUser))
-				return text == "me" ? CBManager.instance.loggedUser : new CBUser(text);
-			return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+				value = text == "\"\"" ? string.Empty : text;
+			else if (type.IsEnum)
+			{
+				if (!Enum.TryParse(type, text, out value))
+					return false;
+			}
+			else if (type == typeof(Hashtable))
+				value = text.hashtableFromJson();
+			else if (type == typeof(byte[]))
+				value = Encoding.UTF8.GetBytes(text);
+			else if (type == typeof(CBUser) && text == "me")
+				value = CBManager.instance.loggedUser;
+			else if (type.GetMethod("fromJson", new[] { typeof(string) }) != null && type.GetConstructor(System.Type.EmptyTypes) != null)
+			{
+				// The CB data classes: read from a JSON object with the server's keys, e.g. {"Id":3}.
+				if (!text.StartsWith("{"))
+					return false;
+				value = Activator.CreateInstance(type);
+				type.GetMethod("fromJson", new[] { typeof(string) }).Invoke(value, new object[] { text });
+			}
+			else if (type.IsPrimitive)
+			{
+				try
+				{
+					value = System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+				}
+				catch (Exception e) when (e is FormatException || e is OverflowException)
+				{
+					return false;
+				}
+			}
+			else
+				return false;
+			return true;
 		}
 
 		static Component FindComponent(string typeName)

@@ -174,9 +174,9 @@ namespace SolbeLix.Example
 			Transform globalRankings = ListScreen("MenuGlobalRankings", sm, "GlobalRankingsPage", "NoRankings", "TXTNORANKINGS");
 			Transform friendsRankings = ListScreen("MenuFriendsRankings", sm, "FriendRankingsPage", "NoRankings", "TXTNORANKINGS");
 			Label("RankingAlone", friendsRankings, 0f, -0.45f, "TXTRANKINGALONE").gameObject.SetActive(false);
-			Transform ownRankings = MenuScreen("MenuOwnRankings", sm, false);
+			Transform ownRankings = Raised(MenuScreen("MenuOwnRankings", sm, false));
 			Label("NoRankings", ownRankings, 0f, 0f, "TXTNORANKINGS").gameObject.SetActive(false);
-			Button(ownRankings, "BtnReturn", 0f, -0.8f, "ReturnToMainMenu", "RETURN");
+			Button(ownRankings, "BtnReturn", 0f, -1.57f, "ReturnToMainMenu", "RETURN");
 
 			Transform addFriends = MenuScreen("MenuAddFriends", sm, false);
 			tk2dUITextInput inputAddFriend = TextInput(addFriends, "InputAddFriend", 0f, 0.3f);
@@ -184,12 +184,12 @@ namespace SolbeLix.Example
 			GameObject friendsFromFB = Button(addFriends, "BtnFriendsFromFB", 0f, -0.1f, "RequestNewFBFriendsList", "FBFRIENDS").gameObject;
 			Button(addFriends, "BtnReturn", 0f, -0.6f, "ReturnToMainMenu", "RETURN");
 
-			Transform checkFriends = MenuScreen("MenuCheckNewFriends", sm, false);
-			Button(checkFriends, "BtnPrevious", -0.8f, -0.8f, "PreviousCheckFriendsPage", "PREVIOUS");
-			Button(checkFriends, "BtnNext", 0.8f, -0.8f, "NextCheckFriendsPage", "NEXT");
+			Transform checkFriends = Raised(MenuScreen("MenuCheckNewFriends", sm, false));
+			Button(checkFriends, "BtnPrevious", -0.8f, -1.45f, "PreviousCheckFriendsPage", "PREVIOUS");
+			Button(checkFriends, "BtnNext", 0.8f, -1.45f, "NextCheckFriendsPage", "NEXT");
 			GameObject noRequests = Label("NoRequests", checkFriends, 0f, 0f, "TXTNOFRIENDREQUESTS").gameObject;
 			GameObject shareNoRequests = Obj("ShareBtn", checkFriends, 0.8f, -0.3f);
-			Button(checkFriends, "BtnReturn", 0f, -0.6f, "ReturnToMainMenu", "RETURN");
+			Button(checkFriends, "BtnReturn", 0f, -1.57f, "ReturnToMainMenu", "RETURN");
 
 			Transform friendsList = ListScreen("MenuFriendsList", sm, "FriendsPage", "NoFriends", "TXTNOFRIENDS");
 			Transform fbFriends = ListScreen("MenuNewFBFriends", sm, "NewFBFriendsPage", "NoFriends", "TXTNOFRIENDS");
@@ -445,7 +445,8 @@ namespace SolbeLix.Example
 			menus.poolName = "Menus";
 			GameObject rankFlag = Template(menus, "RankFlag");
 			RowTexts(rankFlag.transform, "1Number", "2User", "3Score");
-			Obj("Flag", rankFlag.transform, -0.2f, 0f).AddComponent<tk2dSprite>();
+			// The flags' collection: the server sends no country code, so only the fallback is drawn.
+			Obj("Flag", rankFlag.transform, -0.2f, 0f).AddComponent<tk2dSprite>().spriteNames.Add("Earth");
 			RowTexts(Template(menus, "Rank").transform, "1Number", "2User", "3Score");
 			GameObject request = Template(menus, "NewFriendRequest");
 			RowTexts(request.transform, "1User");
@@ -499,11 +500,19 @@ namespace SolbeLix.Example
 
 		static Transform ListScreen(string name, Transform parent, string pageMethods, string emptyName, string emptyKey)
 		{
-			Transform screen = MenuScreen(name, parent, false);
-			Button(screen, "BtnPrevious", -0.8f, -0.8f, "Previous" + pageMethods, "PREVIOUS");
-			Button(screen, "BtnNext", 0.8f, -0.8f, "Next" + pageMethods, "NEXT");
+			Transform screen = Raised(MenuScreen(name, parent, false));
+			Button(screen, "BtnPrevious", -0.8f, -1.45f, "Previous" + pageMethods, "PREVIOUS");
+			Button(screen, "BtnNext", 0.8f, -1.45f, "Next" + pageMethods, "NEXT");
 			Label(emptyName, screen, 0f, 0f, emptyKey).gameObject.SetActive(false);
-			Button(screen, "BtnReturn", 0f, -0.95f, "ReturnToMainMenu", "RETURN");
+			Button(screen, "BtnReturn", 0f, -1.57f, "ReturnToMainMenu", "RETURN");
+			return screen;
+		}
+
+		/// <summary>A list screen's origin is its first row's place: the code spawns the rows
+		/// downwards from it (ten 0.15 apart, or six 0.24 apart), all inside the view.</summary>
+		static Transform Raised(Transform screen)
+		{
+			screen.localPosition = new Vector3(screen.localPosition.x, 0.65f, 0f);
 			return screen;
 		}
 

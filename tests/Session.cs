@@ -26,11 +26,11 @@ namespace SolbeLix.Tests
 		{
 			ownPrefs = prefsFile == null;
 			PrefsFile = prefsFile ?? Path.Combine(Path.GetTempPath(), "solbelix-" + Guid.NewGuid().ToString("N") + ".prefs");
-			Settings settings = new Settings { ServerUrl = "http://127.0.0.1:9/" };
+			Settings settings = new Settings { ServerUrl = "http://server.invalid/" };
 			if (online)
 			{
 				ownServer = server == null;
-				Server = server ?? new WebService.Server(Path.Combine(AppContext.BaseDirectory, "Data", "OtherGamesInfo.txt"));
+				Server = server ?? new WebService.Server(otherGamesInfoPath: Path.Combine(AppContext.BaseDirectory, "Data", "OtherGamesInfo.txt"));
 				if (ownServer)
 					Server.Start(0);
 				settings.ServerUrl = Server.Url;

@@ -179,7 +179,6 @@ namespace SolbeLix.WebService
 			try
 			{
 				form = Form.Read(request);
-				form.BaseUrl = request.Url.GetLeftPart(UriPartial.Authority) + path.Substring(0, path.LastIndexOf('/') + 1);
 				if (path.EndsWith("/NewBundles/OtherGamesInfo.txt", StringComparison.OrdinalIgnoreCase))
 				{
 					string info = OtherGamesInfoPath ?? FindOtherGamesInfo();
@@ -245,12 +244,11 @@ namespace SolbeLix.WebService
 		}
 
 		/// <summary>The fields of a posted form (application/x-www-form-urlencoded or
-		/// multipart/form-data) and of the query string; file parts kept as bytes.</summary>
+		/// multipart/form-data); file parts kept as bytes.</summary>
 		class Form
 		{
 			readonly Dictionary<string, string> fields = new Dictionary<string, string>(StringComparer.Ordinal);
 			readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
-			public string BaseUrl;
 
 			/// <summary>The field's text, or "" when absent.</summary>
 			public string this[string name]
@@ -281,7 +279,6 @@ namespace SolbeLix.WebService
 			public static Form Read(HttpListenerRequest request)
 			{
 				Form form = new Form();
-				form.AddEncoded(request.Url.Query.TrimStart('?'));
 				byte[] body;
 				using (MemoryStream buffer = new MemoryStream())
 				{
@@ -355,8 +352,9 @@ namespace SolbeLix.WebService
 
 			static string Param(string headers, string name)
 			{
-				Match m = Regex.Match(headers, @"(?:^|[;\s])" + name + "=\"([^\"]*)\"", RegexOptions.IgnoreCase);
-				return m.Success ? m.Groups[1].Value : null;
+				// Quoted or not (the client's multipart writer quotes only when it must).
+				Match m = Regex.Match(headers, @"(?:^|[;\s])" + name + @"=(?:""([^""]*)""|([^;\s""]+))", RegexOptions.IgnoreCase);
+				return m.Success ? (m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value) : null;
 			}
 
 			static int IndexOf(byte[] data, byte[] pattern, int from)

@@ -12,7 +12,7 @@
 //   contact     the user's keys plus State
 //   inventory   Id, Name, Quantity, CustomData (object)
 //   achievement Id, Name, Description, Goal, Progress, Completed (1/0)
-//   user file   Id, IdUser, Size, Url, Date
+//   user file   Id, IdUser, Size, Date
 //   news        Id, Title, Message, Date
 //   mail        Id, IdSender, Sender, IdReceiver, Receiver, Subject, Message, IsPublic, IsRead, Date
 using System;
@@ -126,13 +126,7 @@ namespace SolbeLix.WebService
 				case "leaderboards.php": return Json(Leaderboards(action, f));
 				case "contacts.php": return Json(Contacts(action, f));
 				case "inventory.php": return Json(Inventory(action, f));
-				case "user_files.php":
-					if (action == "get")
-					{
-						UserFile stored = files.FirstOrDefault(x => x.Id == f.Long("Id"));
-						return stored == null ? NotFound() : Bytes(stored.Data, "application/octet-stream");
-					}
-					return Json(UserFiles(action, f));
+				case "user_files.php": return Json(UserFiles(action, f));
 				case "mail.php": return Json(Mails(action, f));
 				case "achievements.php": return Json(Achievements(action, f));
 				case "news.php": return Json(News(action, f));
@@ -649,11 +643,10 @@ namespace SolbeLix.WebService
 
 		#region user_files.php
 
-		static Dictionary<string, object> View(UserFile file, string baseUrl)
+		static Dictionary<string, object> View(UserFile file)
 		{
 			return new Dictionary<string, object> {
-				{ "Id", file.Id }, { "IdUser", file.User }, { "Size", file.Data.Length },
-				{ "Url", baseUrl + "user_files.php?action=get&Id=" + file.Id }, { "Date", file.Date.ToString("yyyy-MM-dd HH:mm:ss") }
+				{ "Id", file.Id }, { "IdUser", file.User }, { "Size", file.Data.Length }, { "Date", file.Date.ToString("yyyy-MM-dd HH:mm:ss") }
 			};
 		}
 
@@ -667,7 +660,7 @@ namespace SolbeLix.WebService
 					long id = f["Id"] != string.Empty ? f.Long("Id") : (me != null ? me.Id : 0);
 					if (!users.ContainsKey(id))
 						return Fail(NoSuchUser);
-					return Results(files.Where(x => x.User == id).Select(x => (object)View(x, f.BaseUrl)));
+					return Results(files.Where(x => x.User == id).Select(x => (object)View(x)));
 				}
 				case "save":
 				{
@@ -690,7 +683,7 @@ namespace SolbeLix.WebService
 					}
 					file.Data = data;
 					file.Date = DateTime.Now;
-					return Ok(ToJson(View(file, f.BaseUrl)));
+					return Ok(ToJson(View(file)));
 				}
 				case "delete":
 					if (me == null)

@@ -54,7 +54,8 @@ namespace UnityEngine
 		/// <summary>
 		/// Host setting: a host name ("games.example") to the base url that serves it
 		/// ("http://127.0.0.1:5080"); a request's scheme and host are replaced by it. Loopback hosts
-		/// are reached as they are; any other host gives an error without a request.
+		/// are reached as they are; any other host (mapped onto or not) gives the no-connection error
+		/// without a request.
 		/// </summary>
 		public static readonly Dictionary<string, string> HostMap = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -159,10 +160,12 @@ namespace UnityEngine
 		{
 			Uri uri = new Uri(url);
 			if (HostMap.TryGetValue(uri.Host, out string baseUrl))
-				return baseUrl.TrimEnd('/') + uri.PathAndQuery;
+				uri = new Uri(baseUrl.TrimEnd('/') + uri.PathAndQuery);
 			if (uri.IsLoopback)
-				return url;
-			throw new InvalidOperationException("Cannot connect to " + uri.Host + ": the host is not in WWW.HostMap");
+				return uri.AbsoluteUri;
+			// No other host can be reached: the error reads as the Android player's for a host it
+			// cannot resolve (no connection), which the game tells apart from a failed action.
+			throw new InvalidOperationException("java.net.UnknownHostException: Unable to resolve host \"" + uri.Host + "\": No address associated with hostname");
 		}
 
 		/// <summary>Waits for every request in flight and makes its answer visible (called by the host before each frame).</summary>
