@@ -56,11 +56,6 @@ namespace SolbeLix.WebService
 			get { return "http://127.0.0.1:" + Port + "/"; }
 		}
 
-		public bool IsRunning
-		{
-			get { return listener != null; }
-		}
-
 		/// <summary>The other-games info file served at /NewBundles/OtherGamesInfo.txt (null: looked for).</summary>
 		public string OtherGamesInfoPath { get; set; }
 
