@@ -220,6 +220,8 @@ namespace SolbeLix.Tests
 					// An account ends the first starts; the version played is kept.
 					s.ToMainMenu();
 					s.Do("press RequestSocial\nwait 1\npress SolbeLixNewAccount\nwait 1\ntype SolbeLixUsernameNewAcc bea\ntype SolbeLixPasswordNewAcc pw\npress SolbeLixConfirmNewAccount\nwait 1");
+					// Logged out, the next runs try no log-in (whose error would come first).
+					s.Do("press SolbeLixLogOut\nwait 1");
 				}
 				Application.version = "1.2.1";
 				using (Session s = new Session(prefs, online: false))
