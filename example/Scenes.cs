@@ -141,7 +141,8 @@ namespace SolbeLix.Example
 			for (int i = 0; i < 4; i++)
 			{
 				tk2dUIItem item = Button(powerUps, "PowerUp" + (i + 1), puX[i], 0.3f, "ToggleEnablePU" + (i + 1), null);
-				item.gameObject.AddComponent<tk2dSlicedSprite>();
+				// The button's collection: off ("button clear") and selected ("Button").
+				item.gameObject.AddComponent<tk2dSlicedSprite>().spriteNames.AddRange(new[] { "button clear", "Button" });
 				Obj("Icon", item.transform, 0f, 0f).AddComponent<tk2dSprite>();
 				puItems[i] = item.gameObject;
 			}

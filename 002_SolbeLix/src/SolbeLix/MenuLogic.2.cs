@@ -451,7 +451,8 @@ namespace SolbeLix
                 if (score > accountRecord)
                 {
                     MasterAudio.PlaySoundAndForget("NewRecord", 1f, null, 2.2f, null);
-                    GameOverSCP.IsNewRecord();
+                    if (GameOverSCP.gameObject.activeInHierarchy)
+                        GameOverSCP.IsNewRecord();
                     accountRecord = score;
                     // The position check runs only when no user is logged in.
                     if (CBManager.instance.loggedUser == null)

@@ -110,6 +110,9 @@ namespace SolbeLix
 			menuTransition = true;
 			SetActiveMenu(null);
 			yield return StartCoroutine(FadeOut());
+			// Left through the store while the error was still up: it stays with the menu.
+			MenuError.localPosition = new Vector3(-5.74f, MenuError.localPosition.y, MenuError.localPosition.z);
+			showingError = false;
 			StoreScreen.localPosition = new Vector3(-5.74f, StoreScreen.localPosition.y, StoreScreen.localPosition.z);
 			StoreScreen.gameObject.SetActive(false);
 			MainMenuScreen.gameObject.SetActive(true);
@@ -143,6 +146,11 @@ namespace SolbeLix
 			ChainPoints += GameLogic.instance.score / 1000;
 			ObscuredPrefs.SetInt("ChainPoints", ChainPoints);
 			ObscuredPrefs.SetInt("GamesPlayed", ObscuredPrefs.GetInt("GamesPlayed", 0) + 1);
+			// NewGameButton offers this game's power-ups again.
+			ObscuredPrefs.SetBool("powerUpSecondExplEnabled", powerUpSecondExpl);
+			ObscuredPrefs.SetBool("powerUpQuickerGemsEnabled", powerUpQuickerGems);
+			ObscuredPrefs.SetBool("powerUpExplosionTimeEnabled", powerUpExplosionTime);
+			ObscuredPrefs.SetBool("powerUpLessGemsEnabled", powerUpLessGems);
 			ObscuredPrefs.Save();
 			prefssave = false;
 			UpdateChainPointsTXT();
@@ -215,7 +223,8 @@ namespace SolbeLix
 		}
 
 		/// <summary>
-		/// Leaving from the pause panel keeps the record of the game left.
+		/// Leaving from the pause panel keeps the record of the game left (the panel that blinks a
+		/// new record is not shown then).
 		/// </summary>
 		public void ConfirmLeaveGame()
 		{
