@@ -1,4 +1,4 @@
-using System.Text.RegularExpressions;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -52,8 +52,10 @@ namespace SolbeLix.Tests
 				// Outside the field nothing starts.
 				s.Do("tap 5 1075\nwait 0.5");
 				Assert.Contains("HUD/Score: 0000000", s.Screen());
+				// The gem farthest from the others, so the tap's first frame reaches it alone.
 				Vector2[] gems = s.Gems();
-				s.Do("tap " + gems[0].x + " " + gems[0].y + "\nwait 0.05");
+				Vector2 gem = gems.OrderByDescending(g => gems.Where(o => o != g).Min(o => (g - o).magnitude)).First();
+				s.Do("tap " + gem.x + " " + gem.y + "\nwait 0.05");
 				screen = s.Screen();
 				Assert.Contains("HUD/Score: 0000050", screen);
 				Assert.Contains("HUD/ExplosionTXT: 01 / 01", screen);
