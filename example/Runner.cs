@@ -96,7 +96,10 @@ namespace SolbeLix.Example
 			return MenuLogic.instance.gameObject;
 		}
 
-		/// <summary>A scene button bound to MenuLogic: a message to its object.</summary>
+		/// <summary>
+		/// A scene button bound to MenuLogic, active or not: the message it sends to its object, with
+		/// itself (the one named ARG where several send it). Nothing else is sent.
+		/// </summary>
 		void Press(string method, string arg)
 		{
 			if (MenuLogic.instance == null)
@@ -104,13 +107,14 @@ namespace SolbeLix.Example
 				output.WriteLine("no menu in this scene yet");
 				return;
 			}
-			if (arg == null)
-				MenuLogicObject().SendMessage(method);
-			else
+			tk2dUIItem button = EngineHost.SceneRoots().SelectMany(r => r.GetComponentsInChildren<tk2dUIItem>(true))
+				.FirstOrDefault(b => b.sendMessageTarget == MenuLogicObject() && b.SendMessageOnClickMethodName == method && (arg == null || b.name == arg));
+			if (button == null)
 			{
-				int number;
-				MenuLogicObject().SendMessage(method, int.TryParse(arg, out number) ? (object)number : arg);
+				output.WriteLine("no button sends " + method + (arg != null ? " as " + arg : string.Empty));
+				return;
 			}
+			MenuLogicObject().SendMessage(method, button);
 			EngineHost.Step();
 		}
 
@@ -289,7 +293,7 @@ namespace SolbeLix.Example
 			if (value is Array array)
 				return "[" + string.Join(", ", array.Cast<object>().Select(Format)) + "]";
 			Type type = value.GetType();
-			if (type.IsPrimitive || type.IsEnum)
+			if (type.IsPrimitive || type.IsEnum || type.IsValueType)
 				return value.ToString();
 			IEnumerable<string> properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public)
 				.Where(p => p.GetIndexParameters().Length == 0)
@@ -301,12 +305,14 @@ namespace SolbeLix.Example
 		{
 			if (value is CBUser user)
 				return "CBUser{id=" + user.id + ", username=" + user.username + "}";
+			if (value is UnityEngine.Object engineObject)
+				return engineObject.ToString();
 			return Format(value);
 		}
 
 		/// <summary>
-		/// The screen: the texts inside each active camera's view, top to bottom, and in play the
-		/// gems with their screen positions.
+		/// The screen: the texts inside each active camera's view, not behind it, top to bottom,
+		/// and in play the gems with their screen positions.
 		/// </summary>
 		void Show()
 		{
@@ -320,12 +326,15 @@ namespace SolbeLix.Example
 				var texts = roots.SelectMany(r => r.GetComponentsInChildren<TextMeshPro>())
 					.Where(t => !string.IsNullOrEmpty(t.text) && t.color.a > 0.01f)
 					.Select(t => new { t, p = t.transform.position })
-					.Where(x => Math.Abs(x.p.x - center.x) <= halfWidth && Math.Abs(x.p.y - center.y) <= halfHeight)
+					.Where(x => Math.Abs(x.p.x - center.x) <= halfWidth && Math.Abs(x.p.y - center.y) <= halfHeight && x.p.z >= center.z)
 					.OrderByDescending(x => Math.Round(x.p.y, 3)).ThenBy(x => x.p.x);
 				foreach (var x in texts)
 				{
-					tk2dUIItem item = x.t.transform.parent != null ? x.t.transform.parent.GetComponent<tk2dUIItem>() : null;
-					string focus = item != null && item.IsSelected ? "* " : "  ";
+					// Marked when the nearest button above the text has the focus.
+					Transform owner = x.t.transform.parent;
+					while (owner != null && owner.GetComponent<tk2dUIItem>() == null)
+						owner = owner.parent;
+					string focus = owner != null && owner.GetComponent<tk2dUIItem>().IsSelected ? "* " : "  ";
 					output.WriteLine(focus + PathOf(x.t.transform) + ": " + x.t.text.Replace("\n", "\\n"));
 				}
 				if (camera.name == "GameCamera")

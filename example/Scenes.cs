@@ -76,7 +76,9 @@ namespace SolbeLix.Example
 			TextMeshPro chainPoints = Text("ChainPoints", pointsBar, 0f, 0f, "000000");
 
 			Transform main = MenuScreen("MenuMain", sm, true);
-			Button(main, "BtnNewGame", 0f, 0.3f, "NewGameButton", "NEWGAME");
+			// Its label takes a line a word.
+			Text("Text", Button(main, "BtnNewGame", 0f, 0.3f, "NewGameButton", null).transform, 0f, 0f, string.Empty)
+				.gameObject.AddComponent<TMProLocalizeM2H_spaces>().keyValue = "NEWGAME";
 			Button(main, "BtnUpgrades", 0f, 0.15f, "RequestUpgradeMenu", "UPGRADES");
 			Button(main, "BtnSocial", 0f, 0f, "RequestSocial", "SOCIAL");
 			Button(main, "BtnStore", 0f, -0.15f, "RequestBuyChainPoints", "STORE");
@@ -100,10 +102,10 @@ namespace SolbeLix.Example
 			Button(languages, "BtnReturn", 0f, -0.7f, "ReturnToMainMenu", "RETURN");
 
 			Transform options = MenuScreen("MenuOptions", sm, true);
-			Label("MusicLabel", options, -0.5f, 0.3f, "MUSIC");
 			tk2dUIScrollbar music = Scrollbar(options, "MusicLevel", 0.3f, 0.3f);
-			Label("SFXLabel", options, -0.5f, 0.1f, "EFFECTS");
+			Label("MusicLabel", music.transform, -0.8f, 0f, "MUSIC");
 			tk2dUIScrollbar sfx = Scrollbar(options, "SFXLevel", 0.3f, 0.1f);
+			Label("SFXLabel", sfx.transform, -0.8f, 0f, "EFFECTS");
 			music.sendMessageTarget = menuLogicObject;
 			music.SendMessageOnScrollMethodName = "MusicLevelChanged";
 			sfx.sendMessageTarget = menuLogicObject;
@@ -150,6 +152,8 @@ namespace SolbeLix.Example
 				item.gameObject.AddComponent<tk2dSlicedSprite>().spriteNames.AddRange(new[] { "button clear", "Button" });
 				Obj("Icon", item.transform, 0f, 0f).AddComponent<tk2dSprite>();
 				puItems[i] = item.gameObject;
+				// Above each, what shows its explanation.
+				Text("Text", Button(powerUps, "HintPU" + (i + 1), puX[i], 0.45f, "ShowHintPU" + (i + 1), null).transform, 0f, 0f, "?");
 			}
 			Text("PowerUp1Text", puItems[0].transform, 0f, -0.1f, "x2");
 			Text("PowerUp3Text", puItems[2].transform, 0f, -0.1f, "x1.5");
@@ -187,7 +191,7 @@ namespace SolbeLix.Example
 			Transform addFriends = MenuScreen("MenuAddFriends", sm, false);
 			tk2dUITextInput inputAddFriend = TextInput(addFriends, "InputAddFriend", 0f, 0.3f);
 			Button(addFriends, "BtnAdd", 0f, 0.1f, "AddFriend", "ADDFRIEND");
-			GameObject friendsFromFB = Button(addFriends, "BtnFriendsFromFB", 0f, -0.1f, "RequestNewFBFriendsList", "FBFRIENDS").gameObject;
+			GameObject friendsFromFB = IconButton(addFriends, "BtnFriendsFromFB", 0f, -0.1f, "RequestNewFBFriendsList", "FBFRIENDS").gameObject;
 			Button(addFriends, "BtnReturn", 0f, -0.6f, "ReturnToMainMenu", "RETURN");
 
 			Transform checkFriends = Raised(MenuScreen("MenuCheckNewFriends", sm, false));
@@ -216,7 +220,7 @@ namespace SolbeLix.Example
 			tk2dUITextInput loginPass = TextInput(login, "Password", 0f, 0.25f);
 			Button(login, "BtnLogin", 0f, 0.1f, "SolbeLixLogin", "LOGIN");
 			Button(login, "BtnNewAccount", 0f, -0.05f, "SolbeLixNewAccount", "NEWACCOUNT");
-			GameObject loginFB = Button(login, "BtnLoginFB", 0f, -0.2f, "SolbeLixConnectWithFB", "CONNECTFB").gameObject;
+			GameObject loginFB = IconButton(login, "BtnLoginFB", 0f, -0.2f, "SolbeLixConnectWithFB", "CONNECTFB").gameObject;
 			Button(login, "BtnForgot", 0f, -0.35f, "ForgotPassword", "FORGOTPASSWORD");
 			tk2dUIItem loginReturn = Button(login, "BtnReturn", 0f, -0.6f, "ReturnToMainMenu", "RETURN");
 			TMProLocalizeM2H loginReturnText = loginReturn.transform.Find("Text").GetComponent<TMProLocalizeM2H>();
@@ -557,6 +561,18 @@ namespace SolbeLix.Example
 			{
 				Label("Text", go.transform, 0f, 0f, key);
 			}
+			return item;
+		}
+
+		/// <summary>A button with an icon at its left; the label's right end stays at 0.55 whatever
+		/// the width of its text.</summary>
+		static tk2dUIItem IconButton(Transform parent, string name, float x, float y, string method, string key)
+		{
+			tk2dUIItem item = Button(parent, name, x, y, method, null);
+			Obj("Icon", item.transform, -0.6f, 0f).AddComponent<tk2dSprite>();
+			TMProLocalizeM2H_withimage label = Text("Text", item.transform, 0f, 0f, string.Empty).gameObject.AddComponent<TMProLocalizeM2H_withimage>();
+			label.keyValue = key;
+			label.centerX = 0.55f;
 			return item;
 		}
 

@@ -185,6 +185,9 @@ namespace SolbeLix.Tests
 			using (Session s = prefs.Run())
 			{
 				Assert.Contains("Cost: 0", s.Do("press NewGameButton\nwait 1.5\nshow"));
+				// Each power-up's hint: a touch on its button, or the pad from the power-up up to it.
+				Assert.Contains("ExplanationText: Explosion time: your first", s.Do("click StartMenu/MenuPowerUps/HintPU3\nwait 1\nshow"));
+				Assert.Contains("ExplanationText: Double explosion: you get a second tap once per game.", s.Do("stick 1 0\nstick 0 0\nstick 0 1\nstick 0 0\nkey JoystickButton0\nwait 1\nshow"));
 				Assert.Contains("Cost: 100", s.Do("press ToggleEnablePU1\nshow"));
 				Assert.Contains("Cost: 300", s.Do("press ToggleEnablePU2\nshow"));
 				Assert.Contains("Cost: 700", s.Do("press ToggleEnablePU3\nshow"));
@@ -237,6 +240,53 @@ namespace SolbeLix.Tests
 				ParticleSystem explosion = GameObject.Find("Pools/Prefabs").transform.Cast<Transform>()
 					.Single(t => t.name.StartsWith("ExplosionWhite")).GetComponent<ParticleSystem>();
 				Assert.Equal(0.48f * 14.5f * 1.1f, explosion.startSize, 3);
+			}
+		}
+
+		[Fact]
+		public void TheSecondShotPunchesTheCamera()
+		{
+			using (Seeded prefs = new Seeded(() =>
+			{
+				ObscuredPrefs.SetInt("ChainPoints", 100);
+				ObscuredPrefs.SetBool("PowerUpDoubleExplosion", true);
+			}))
+			using (Session s = prefs.Run())
+			{
+				s.Do("press NewGameButton\nwait 1.5\npress ToggleEnablePU1\npress StartGame\nwait 5");
+				Transform shake = GameObject.Find("GameCameraCont/GameCameraShake").transform;
+				// Two shots clear of the gems: only the second moves the camera, along z.
+				float[] highest = new float[2];
+				for (int shot = 0; shot < 2; shot++)
+				{
+					Tap(s, false, Radius, Life);
+					for (int frame = 0; frame < 20; frame++)
+					{
+						s.Do("wait 0.017");
+						highest[shot] = Math.Max(highest[shot], Math.Abs(shake.localPosition.z));
+					}
+				}
+				Assert.Equal(0f, highest[0]);
+				Assert.InRange(highest[1], 2f, 4f);
+			}
+		}
+
+		[Fact]
+		public void BothUpgradesAtFiveShowTheirBonusAndNoPurchaseRow()
+		{
+			using (Seeded prefs = new Seeded(() =>
+			{
+				ObscuredPrefs.SetInt("explosionSize", 5);
+				ObscuredPrefs.SetInt("explosionTime", 5);
+			}))
+			using (Session s = prefs.Run())
+			{
+				string screen = s.Do("press RequestUpgradeMenu\nwait 1.5\nshow");
+				Assert.Contains("levelUpgradeSize: 5 (+ 20%)", screen);
+				Assert.Contains("levelUpgradeTime: 5 (+ 20%)", screen);
+				Assert.Contains("upgradeUpgradeTime: MAX", screen);
+				Assert.DoesNotContain("txtPrice", screen);
+				Assert.DoesNotContain("BtnUpgradeSize", screen);
 			}
 		}
 

@@ -41,7 +41,8 @@ namespace SolbeLix.Tests
 					s.ToMainMenu();
 					Assert.Contains("MenuOptions/BtnAccount/Text: Account", s.Do("press RequestOptions\nwait 1\nshow"));
 					// A focuses the music bar; the stick moves it, then down to the effects bar.
-					s.Do("key JoystickButton0\nstick -1 0\nstick 0 0\nstick -1 0\nstick 0 0\nstick 0 -1\nstick 0 0\nstick -1 0\nstick 0 0");
+					Assert.Contains("* StartMenu/MenuOptions/MusicLevel/MusicLabel: Music", s.Do("key JoystickButton0\nshow"));
+					s.Do("stick -1 0\nstick 0 0\nstick -1 0\nstick 0 0\nstick 0 -1\nstick 0 0\nstick -1 0\nstick 0 0");
 					Assert.Equal(0.8f, MasterAudio.PlaylistMasterVolume, 3);
 					Assert.Equal(0.9f, MasterAudio.MasterVolumeLevel, 3);
 					Assert.Contains("MenuMain/BtnOptions", s.Do("press ReturnToMainMenu\nwait 1\nshow"));
@@ -67,13 +68,19 @@ namespace SolbeLix.Tests
 				using (Session s = new Session(prefs, online: false))
 				{
 					// First start: stick down twice to Español, A picks it and focuses Return.
-					string screen = s.Do("wait 7\nstick 0 -1\nstick 0 0\nstick 0 -1\nstick 0 0\nkey JoystickButton0\nshow");
+					Assert.Contains("* StartMenu/MenuLanguages/Content/ES/ButtonGraphic/TextES: Español", s.Do("wait 7\nstick 0 -1\nstick 0 0\nstick 0 -1\nstick 0 0\nshow"));
+					string screen = s.Do("key JoystickButton0\nshow");
 					Assert.Contains("* StartMenu/MenuLanguages/BtnReturn/Text: Volver", screen);
 					Assert.Equal("Gradient3", Find<TextMeshPro>("StartMenu/MenuLanguages/Content/ES/ButtonGraphic/TextES").fontSharedMaterial.name);
 					Assert.Null(Find<TextMeshPro>("StartMenu/MenuLanguages/Content/EN/ButtonGraphic/TextEN").fontSharedMaterial);
 					screen = s.Do("press ReturnToMainMenu\nwait 1\npress RequestOptions\nwait 1\npress RequestAccountOptions\nwait 1\npress SolbeLixLogin\nwait 1\nshow");
 					Assert.Contains("MenuLogin/BtnNewAccount/Text: Cuenta nueva", screen);
 					Assert.Contains("MenuError/Text: Escribe un nombre de usuario.", screen);
+					// The Facebook label ends at its icon whatever its width.
+					TextMeshPro facebook = Find<TextMeshPro>("StartMenu/MenuLogin/BtnLoginFB/Text");
+					Assert.Equal("Conectar con Facebook", facebook.text);
+					Assert.Equal(0.55f, facebook.transform.localPosition.x + facebook.mesh.bounds.extents.x, 3);
+					Assert.Contains("MenuMain/BtnNewGame/Text: Nueva\\npartida", s.Do("press DismissError\nwait 1\npress ReturnToMainMenu\nwait 1\npress ReturnToMainMenu\nwait 1\nshow"));
 				}
 				using (Session s = new Session(prefs, online: false))
 				{

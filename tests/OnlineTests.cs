@@ -275,6 +275,22 @@ namespace SolbeLix.Tests
 		}
 
 		[Fact]
+		public void EachLogInOfARunGetsItsAccountsPrize()
+		{
+			using (Session s = new Session())
+			{
+				Player(s, "ana");
+				Player(s, "bea");
+				s.ToMainMenu();
+				Assert.Contains("MenuPrize/Points: 5", LogIn(s, "ana", "pw"));
+				string screen = s.Do("press DismissPrize\nwait 1\npress ReturnToMainMenu\nwait 1\npress RequestOptions\nwait 1\npress RequestAccountOptions\nwait 1\npress SolbeLixLogOut\nwait 5\npress ReturnToMainMenu\nwait 1\npress ReturnToMainMenu\nwait 1");
+				screen = LogIn(s, "bea", "pw");
+				Assert.Contains("MenuPrize/Points: 5", screen);
+				Assert.Contains("ChainPoints: 000010", screen);
+			}
+		}
+
+		[Fact]
 		public void UpgradesAndPowerUpsFollowTheAccountToAnotherDevice()
 		{
 			using (Session s = new Session())
@@ -336,6 +352,8 @@ namespace SolbeLix.Tests
 				byte[] png = CBManager.instance.CaptureScreenShot();
 				Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4).ToArray());
 				Assert.Contains("MenuSocial/BtnRankings", s.Do("press RequestSocial\nwait 3\nshow"));
+				// An engine object's value is printed, not walked without end.
+				Assert.Contains("returned Transform{localPosition=(0.9, 0.1, 0.0)", s.Do("call RotateStone.get_transform"));
 			}
 		}
 

@@ -17,7 +17,7 @@ namespace SolbeLix.Tests
 				Assert.Contains("StartMenu/ChainPointsBar/ChainPoints: 000000", screen);
 				Assert.Contains("MenuLanguages/Content/EN/ButtonGraphic/TextEN: English", screen);
 				screen = s.Do("press ReturnToMainMenu\nwait 1\nshow");
-				Assert.Contains("MenuMain/BtnNewGame/Text: New game", screen);
+				Assert.Contains("MenuMain/BtnNewGame/Text: New\\ngame", screen);
 				Assert.DoesNotContain("MenuLanguages", screen);
 			}
 			// A key ends the splash before its 5 s.

@@ -45,6 +45,10 @@ namespace SolbeLix.Tests
 					Assert.Contains("ChainPoints: 000000", screen);
 					s.Do("press DismissError\nwait 1");
 				}
+				// No scene button sends the credit itself.
+				string refused = s.Do("press ApplyPurchasedItem\nwait 1\nshow");
+				Assert.Contains("no button sends ApplyPurchasedItem", refused);
+				Assert.Contains("ChainPoints: 000000", refused);
 				Assert.Contains("MenuError/Text: You didn't purchase anything yet.", s.Do("press RequestRestoreTransactions\nwait 1\nshow"));
 			}
 		}
@@ -196,7 +200,7 @@ namespace SolbeLix.Tests
 				{
 					s.ToMainMenu();
 					Assert.Contains("MenuSuccess/Text: You are logged in!", s.Screen());
-					Assert.Contains("MenuAddFriends/BtnFriendsFromFB", s.Do("press DismissSuccess\npress RequestSocial\nwait 2\npress RequestAddFriends\nwait 2\nshow"));
+					Assert.Contains("MenuAddFriends/BtnFriendsFromFB", s.Do("press SuccessTouched\npress RequestSocial\nwait 2\npress RequestAddFriends\nwait 2\nshow"));
 					Assert.Contains("MenuNewFBFriends/0/1User: Bob", s.Do("press RequestNewFBFriendsList\nwait 2\nshow"));
 					string screen = s.Do("click StartMenu/MenuNewFBFriends/0/BtnAdd\nwait 2\nshow");
 					Assert.Contains("MenuSuccess/Text: You have a new friend!", screen);

@@ -223,6 +223,7 @@ namespace SolbeLix
                                     // that slot lies past the current bound, so loops still reach
                                     // it.
                                     MenuLogic.instance.SetSecondExplosionUsed();
+                                    MenuLogic.instance.ImpulseShake();
                                     int i = 0;
                                     while (explosions[i] != null) { i++; }
                                     if (i >= maxExplosions) maxExplosions = i + 1;

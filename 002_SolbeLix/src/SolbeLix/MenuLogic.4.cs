@@ -141,9 +141,9 @@ namespace SolbeLix
 				go = UpgradesScreen.Find("upgradeUpgradeTime");
 				go.GetComponent<TextMeshPro>().text = "MAX";
 				go = UpgradesScreen.Find("levelUpgradeSize");
-				go.GetComponent<TextMeshPro>().text = "5 (+25%)";
+				go.GetComponent<TextMeshPro>().text = "5 (+ 20%)";
 				go = UpgradesScreen.Find("levelUpgradeTime");
-				go.GetComponent<TextMeshPro>().text = "5 (+25%)";
+				go.GetComponent<TextMeshPro>().text = "5 (+ 20%)";
 			}
 			else
 			{

@@ -756,7 +756,6 @@ public partial class MenuLogic : MonoBehaviour {
 				StartCoroutine(ShowPrize(PrizeEarned.ToString("N0")));
 			}
 		}
-		CBManager.instance.OnLeaderboardDailyPrize -= new CBManager.LeaderboardDailyPrizeHandler(OnDailyPrize);
 	}
 
 
