@@ -293,7 +293,7 @@ namespace SolbeLix.Example
 			if (value is Array array)
 				return "[" + string.Join(", ", array.Cast<object>().Select(Format)) + "]";
 			Type type = value.GetType();
-			if (type.IsPrimitive || type.IsEnum || type.IsValueType)
+			if (type.IsValueType)
 				return value.ToString();
 			IEnumerable<string> properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public)
 				.Where(p => p.GetIndexParameters().Length == 0)

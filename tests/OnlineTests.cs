@@ -283,8 +283,8 @@ namespace SolbeLix.Tests
 				Player(s, "bea");
 				s.ToMainMenu();
 				Assert.Contains("MenuPrize/Points: 5", LogIn(s, "ana", "pw"));
-				string screen = s.Do("press DismissPrize\nwait 1\npress ReturnToMainMenu\nwait 1\npress RequestOptions\nwait 1\npress RequestAccountOptions\nwait 1\npress SolbeLixLogOut\nwait 5\npress ReturnToMainMenu\nwait 1\npress ReturnToMainMenu\nwait 1");
-				screen = LogIn(s, "bea", "pw");
+				s.Do("press DismissPrize\nwait 1\npress ReturnToMainMenu\nwait 1\npress RequestOptions\nwait 1\npress RequestAccountOptions\nwait 1\npress SolbeLixLogOut\nwait 5\npress ReturnToMainMenu\nwait 1\npress ReturnToMainMenu\nwait 1");
+				string screen = LogIn(s, "bea", "pw");
 				Assert.Contains("MenuPrize/Points: 5", screen);
 				Assert.Contains("ChainPoints: 000010", screen);
 			}
