@@ -296,6 +296,7 @@ namespace SolbeLix.Tests
 			using (Session s = new Session())
 			{
 				Player(s, "ana");
+				Player(s, "cy");
 				// The device's own: points to buy with, a power-up unlocked before any log-in.
 				ObscuredPrefs.SetInt("ChainPoints", 200);
 				ObscuredPrefs.SetBool("PowerUpDoubleExplosion", true);
@@ -305,6 +306,10 @@ namespace SolbeLix.Tests
 				string inventory = s.Do("call CBManager.LoadInventory me EPChainReaction\nwait 1");
 				Assert.Contains("name=\"EPChainReactionExplosionSize\", quantity=2", inventory);
 				Assert.Contains("name=\"EPChainReactionPUDoubleExplosion\", quantity=1", inventory);
+				// Another account on this device has none of the linked account's upgrades.
+				s.Do("press ReturnToMainMenu\nwait 2\npress SolbeLixLogOut\nwait 4");
+				LogIn(s, "cy", "pw");
+				Assert.Contains("MenuUpgrades/levelUpgradeSize: 1 (+ 0%)", s.Do("wait 5\npress RequestUpgradeMenu\nwait 2\nshow"));
 				// Another device, whose upgrades stay its own linked account's.
 				using (Session other = NextRun(s, true))
 				{
@@ -351,6 +356,7 @@ namespace SolbeLix.Tests
 				Assert.Null(CBManager.instance.OnLogin);
 				byte[] png = CBManager.instance.CaptureScreenShot();
 				Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4).ToArray());
+				Assert.DoesNotContain(EngineHost.Errors, e => e.StartsWith("ReadPixels"));
 				Assert.Contains("MenuSocial/BtnRankings", s.Do("press RequestSocial\nwait 3\nshow"));
 				// An engine object's value is printed, not walked without end.
 				Assert.Contains("returned Transform{localPosition=(0.9, 0.1, 0.0)", s.Do("call RotateStone.get_transform"));
@@ -364,6 +370,8 @@ namespace SolbeLix.Tests
 			{
 				s.ToMainMenu();
 				Assert.Contains("MenuError/Text: Could not connect to the server.", LogIn(s, "ana", "pw"));
+				// The stick, with nothing focused, takes the panel's OK.
+				Assert.Contains("* StartMenu/MenuError/BtnOK/Text: OK", s.Do("stick 1 0\nwait 0.2\nstick 0 0\nshow"));
 				s.Do("press DismissError\nwait 1\npress SolbeLixNewAccount\nwait 2");
 				Assert.Contains("MenuError/Text: Could not connect to the server.", Create(s, "ana", "pw"));
 				Assert.Contains("MenuUpgrades/levelUpgradeSize: 1 (+ 0%)", s.Do("press ReturnToMainMenu\nwait 2\npress ReturnToMainMenu\nwait 2\npress RequestUpgradeMenu\nwait 2\nshow"));

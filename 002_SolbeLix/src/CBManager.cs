@@ -228,6 +228,7 @@ public class CBManager : MonoBehaviour
 		
 		string error = (cancelled) ? "Request cancelled" : www.error;
 		string text = (string.IsNullOrEmpty(error)) ? www.text : string.Empty;
+		www.Dispose();
 		
 		if (onComplete != null)
 			onComplete(text, error);
@@ -283,7 +284,7 @@ public class CBManager : MonoBehaviour
 		Camera.main.Render();
 		
 		RenderTexture.active = renderTexture;
-		screenShot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+		screenShot.ReadPixels(new Rect(0, 0, thumbnailWidth, thumbnailHeight), 0, 0);
 		screenShot.Apply();
 		
 		Camera.main.targetTexture = null;

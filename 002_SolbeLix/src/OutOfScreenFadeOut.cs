@@ -85,15 +85,15 @@ public class OutOfScreenFadeOut : MonoBehaviour {
 					}
 				}
 			} else {
-				// Inside the range alpha is set to 1, not to the captured initial alpha.
+				// Inside the range each item keeps the alpha captured at Awake.
 				for(int i = 0; i < slicedSprites.Length; i++) {
-					slicedSprites[i].slicedSprite.color = new Color(slicedSprites[i].slicedSprite.color.r, slicedSprites[i].slicedSprite.color.g, slicedSprites[i].slicedSprite.color.b, 1);
+					slicedSprites[i].slicedSprite.color = new Color(slicedSprites[i].slicedSprite.color.r, slicedSprites[i].slicedSprite.color.g, slicedSprites[i].slicedSprite.color.b, slicedSprites[i].initialAlpha);
 				}
 				for(int i = 0; i < sprites.Length; i++) {
-					sprites[i].sprite.color = new Color(sprites[i].sprite.color.r, sprites[i].sprite.color.g, sprites[i].sprite.color.b, 1);
+					sprites[i].sprite.color = new Color(sprites[i].sprite.color.r, sprites[i].sprite.color.g, sprites[i].sprite.color.b, sprites[i].initialAlpha);
 				}
 				for(int i = 0; i < textmeshes.Length; i++) {
-					textmeshes[i].textmeshpro.color = new Color(textmeshes[i].textmeshpro.color.r, textmeshes[i].textmeshpro.color.g, textmeshes[i].textmeshpro.color.b, 1);
+					textmeshes[i].textmeshpro.color = new Color(textmeshes[i].textmeshpro.color.r, textmeshes[i].textmeshpro.color.g, textmeshes[i].textmeshpro.color.b, textmeshes[i].initialAlpha);
 				}
 			}
 		}

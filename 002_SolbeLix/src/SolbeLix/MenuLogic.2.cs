@@ -145,6 +145,7 @@ namespace SolbeLix
             WWW www = new WWW(url);
             yield return www;
             Hashtable othergameshashprov = MiniJsonExtensions.hashtableFromJson(www.text);
+            www.Dispose();
             if (othergameshashprov != null && othergameshashprov.ContainsKey("version"))
             {
                 int version;
@@ -166,6 +167,7 @@ namespace SolbeLix
                 if (assetwww.error != null)
                 {
                     Debug.Log("WWW download had an error:" + assetwww.error);
+                    assetwww.Dispose();
                     yield break;
                 }
                 AssetBundle bundle = assetwww.assetBundle;
@@ -176,7 +178,6 @@ namespace SolbeLix
                 // Unload(false) frees the bundle but keeps the assets already loaded from it,
                 // including the sprite collection in use.
                 bundle.Unload(false);
-                www.Dispose();
                 assetwww.Dispose();
                 // Textures are swapped only while the other-games screens are neither shown nor
                 // transitioning, so the visible screen never changes under the player.

@@ -381,6 +381,9 @@ namespace SolbeLix
 			bool gotPowerUpQuickerGems = false;
 			bool gotPowerUpExplosionTime = false;
 			bool gotPowerUpLessGems = false;
+			// Levels the server lacks start from 0 and so become 1, not this device's levels.
+			explosionSize = 0;
+			explosionTime = 0;
 		
 			foreach(CBInventory item in inventoryItems)
 			{

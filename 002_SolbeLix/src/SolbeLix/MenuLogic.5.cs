@@ -354,7 +354,9 @@ namespace SolbeLix
                     TextMeshPro txtUserMesh = riddenInstance.Find("1User").GetComponent<TextMeshPro>();
                     txtUserMesh.text = user.username;
 
+                    riddenInstance.Find("BtnIgnore").GetComponent<tk2dUIItem>().OnClickUIItem -= IgnoreFriendClick;
                     riddenInstance.Find("BtnIgnore").GetComponent<tk2dUIItem>().OnClickUIItem += IgnoreFriendClick;
+                    riddenInstance.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem -= AcceptFriendClick;
                     riddenInstance.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem += AcceptFriendClick;
 
                     counter++;
@@ -661,6 +663,7 @@ namespace SolbeLix
                     TextMeshPro txtUserMesh = riddenInstance.Find("1User").GetComponent<TextMeshPro>();
                     txtUserMesh.text = user.username;
 
+                    riddenInstance.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem -= AddNewFBFriendClick;
                     riddenInstance.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem += AddNewFBFriendClick;
 
                     counter++;
@@ -771,6 +774,7 @@ namespace SolbeLix
                     TextMeshPro txtUserMesh = riddenInstance.Find("1User").GetComponent<TextMeshPro>();
                     txtUserMesh.text = user.username;
 
+                    riddenInstance.Find("BtnRemove").GetComponent<tk2dUIItem>().OnClickUIItem -= RemoveFriendClick;
                     riddenInstance.Find("BtnRemove").GetComponent<tk2dUIItem>().OnClickUIItem += RemoveFriendClick;
 
                     counter++;
@@ -941,7 +945,7 @@ namespace SolbeLix
 
             // A panel already on screen slides out first, so the new text never appears on a
             // visible panel.
-            if (MenuError.localPosition.x >= -1.7f)
+            if (MenuError.localPosition.x > -1.8f)
             {
                 while (MenuError.localPosition.x > -5.74f)
                 {

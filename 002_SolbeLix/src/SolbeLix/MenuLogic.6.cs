@@ -371,6 +371,10 @@ public partial class MenuLogic : MonoBehaviour {
 					StartCoroutine("ChangeMenu",UIGroup.ChooseNickname);
 				}
 			}
+			else
+			{
+				StartCoroutine("ShowError","TXTERRORINACTION");
+			}
 		}
 	}
 

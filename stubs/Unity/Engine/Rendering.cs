@@ -65,12 +65,19 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Copies the area of the active RenderTexture (or of the screen, which shows nothing: black)
-		/// to this texture at destX, destY; what falls outside either is left out.
+		/// to this texture at destX, destY; what falls outside this texture is left out. An area
+		/// reaching past its source is an error, as in the engine, and nothing is read.
 		/// </summary>
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
 			RenderTexture rt = RenderTexture.active;
 			int sx0 = (int)source.x, sy0 = (int)source.y;
+			int sw = rt is null ? Screen.width : rt.width, sh = rt is null ? Screen.height : rt.height;
+			if (sx0 < 0 || sy0 < 0 || sx0 + (int)source.width > sw || sy0 + (int)source.height > sh)
+			{
+				Debug.LogError("ReadPixels: the area " + (int)source.width + "x" + (int)source.height + " lies outside its " + sw + "x" + sh + " source");
+				return;
+			}
 			for (int y = 0; y < (int)source.height; y++)
 			{
 				for (int x = 0; x < (int)source.width; x++)
@@ -78,16 +85,7 @@ namespace UnityEngine
 					int dx = destX + x, dy = destY + y;
 					if (dx < 0 || dy < 0 || dx >= w || dy >= h)
 						continue;
-					int sx = sx0 + x, sy = sy0 + y;
-					if (rt is null)
-					{
-						if (sx >= 0 && sy >= 0 && sx < Screen.width && sy < Screen.height)
-							pixels[dy * w + dx] = Color.black;
-					}
-					else if (sx >= 0 && sy >= 0 && sx < rt.width && sy < rt.height)
-					{
-						pixels[dy * w + dx] = rt.pixels[sy * rt.width + sx];
-					}
+					pixels[dy * w + dx] = rt is null ? Color.black : rt.pixels[(sy0 + y) * rt.width + sx0 + x];
 				}
 			}
 		}
