@@ -35,7 +35,7 @@ namespace SolbeLix.WebService
 
 		/// <summary>The content file (leaderboards, achievements, news) and the other-games info
 		/// file; null takes content.json beside this assembly and looks for
-		/// 002_SolbeLix/Data/OtherGamesInfo.txt up from the current and the program's folder.</summary>
+		/// SolbeLix/Data/OtherGamesInfo.txt up from the current and the program's folder.</summary>
 		public Server(string contentPath = null, string otherGamesInfoPath = null)
 		{
 			if (contentPath == null)
@@ -230,7 +230,7 @@ namespace SolbeLix.WebService
 			{
 				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
 				{
-					string candidate = Path.Combine(dir.FullName, "002_SolbeLix", "Data", "OtherGamesInfo.txt");
+					string candidate = Path.Combine(dir.FullName, "SolbeLix", "Data", "OtherGamesInfo.txt");
 					if (File.Exists(candidate))
 						return candidate;
 				}
