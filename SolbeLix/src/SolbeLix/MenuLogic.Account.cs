@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using DG.Tweening;
-
-using SolbeLix;
+using DarkTonic.MasterAudio;
 using System.Collections.Generic;
 using System;
 
@@ -159,7 +158,7 @@ public partial class MenuLogic : MonoBehaviour {
 		    return;
 	    }
 
-    	DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget("Click");
+    	MasterAudio.PlaySoundAndForget("Click");
 
 		loginUsername = SolbeLixUsernameLogin.Text;
 		loginPassword = SolbeLixPasswordLogin.Text;
@@ -171,7 +170,7 @@ public partial class MenuLogic : MonoBehaviour {
 				menuTransition = true;
 			loadingMenu = true;
 			PleaseWait(1.5f);
-			CBManager.instance.OnLogin += new CBManager.UserLoggedHandler(OnUserLogin);
+			CBManager.instance.OnLogin += OnUserLogin;
 			CBManager.instance.Login(loginUsername,loginPassword);
 
 
@@ -201,7 +200,7 @@ public partial class MenuLogic : MonoBehaviour {
 			return;
 		}
 
-		DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget("Click");
+		MasterAudio.PlaySoundAndForget("Click");
 
 
 		loginUsername = SolbeLixUsernameNewAcc.Text;
@@ -224,7 +223,7 @@ public partial class MenuLogic : MonoBehaviour {
 			menuTransition = true;
 			loadingMenu = true;
 			PleaseWait(1.5f);
-			CBManager.instance.OnCreateUser += new CBManager.UserCreatedHandler(OnCreateUser);
+			CBManager.instance.OnCreateUser += OnCreateUser;
 			CBManager.instance.CreateUser(loginUsername,loginPassword,newmail,null);
 		}
 		else    // ERRORS
@@ -249,7 +248,7 @@ public partial class MenuLogic : MonoBehaviour {
 			return;
 		}
 
-		DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget("Click");
+		MasterAudio.PlaySoundAndForget("Click");
 
 		string username = SolbeLixFBNickname.Text;
 		
@@ -270,7 +269,7 @@ public partial class MenuLogic : MonoBehaviour {
 			menuTransition = true;
 			loadingMenu = true;
 			PleaseWait(1.5f);
-			CBManager.instance.OnCreateUserFB += new CBManager.UserCreatedHandler(OnCreateUserFB);
+			CBManager.instance.OnCreateUserFB += OnCreateUserFB;
 	    		CBManager.instance.CreateUserFB(FB.AccessToken,username,null);
 		}
 	}
@@ -286,12 +285,12 @@ public partial class MenuLogic : MonoBehaviour {
 		loadingMenu = true;
 		PleaseWait(1.5f);
 
-		DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget("Click");
+		MasterAudio.PlaySoundAndForget("Click");
 
 		
 		if (FB.IsLoggedIn)
 		{
-			CBManager.instance.OnLoginFB += new CBManager.UserLoggedHandler(OnLoginFB);
+			CBManager.instance.OnLoginFB += OnLoginFB;
 			CBManager.instance.LoginFB(FB.AccessToken);
 		}
 		else
@@ -319,7 +318,7 @@ public partial class MenuLogic : MonoBehaviour {
 				ObscuredPrefs.DeleteKey("EPPass");
 			}
 			
-			CBManager.instance.OnLoginFB += new CBManager.UserLoggedHandler(OnLoginFB);
+			CBManager.instance.OnLoginFB += OnLoginFB;
 			CBManager.instance.LoginFB(FB.AccessToken);
 		}
 	}
@@ -331,7 +330,7 @@ public partial class MenuLogic : MonoBehaviour {
 		loadingMenu = false;
 		menuTransition = false;
 
-		CBManager.instance.OnLoginFB -= new CBManager.UserLoggedHandler(OnLoginFB);
+		CBManager.instance.OnLoginFB -= OnLoginFB;
 		if(user != null)
 		{
 			ObscuredPrefs.SetBool("GameFirstStart", false);
@@ -339,16 +338,16 @@ public partial class MenuLogic : MonoBehaviour {
 			EPGUsername.text = user.username;
 			ObscuredPrefs.SetString("EPUsername", user.username);
 			ShowSuccess("TXTLOGGEDINOK"); // Success!
-			CBManager.instance.OnLeaderboardHighscoreForAccount += new CBManager.LeaderboardHighscoreForAccountHandler(OnLoadHighscoreForAccount);
+			CBManager.instance.OnLeaderboardHighscoreForAccount += OnLoadHighscoreForAccount;
 			CBManager.instance.LeaderboardHighscoreForAccount(Rankings,CBLeaderboardInterval.Total,CBManager.instance.loggedUser);
 
 			CBManager.instance.LeaderboardDailyPrize(Rankings,CBManager.instance.loggedUser);
-			CBManager.instance.OnInventoryLoaded += new CBManager.InventoryLoadedHandler(OnInventoryLoaded);
+			CBManager.instance.OnInventoryLoaded += OnInventoryLoaded;
 			CBManager.instance.LoadInventory(CBManager.instance.loggedUser,thisgameimgid);
 
 
 			SendNewRecords();
-			CBManager.instance.OnContactsLoaded += new CBManager.FriendsLoadedHandler(OnCheckFriendsInit);
+			CBManager.instance.OnContactsLoaded += OnCheckFriendsInit;
 			CBManager.instance.LoadContacts(CBManager.instance.loggedUser,CBManager.eContactType.Request);
 
 			StartCoroutine(ReturnToMainMenu());
@@ -380,10 +379,10 @@ public partial class MenuLogic : MonoBehaviour {
 
 	private void OnCreateUserFB(CBUser user, string error)
 	{
-		CBManager.instance.OnCreateUserFB -= new CBManager.UserCreatedHandler(OnCreateUserFB);
+		CBManager.instance.OnCreateUserFB -= OnCreateUserFB;
 		if(user != null)
 		{
-			CBManager.instance.OnLoginFB += new CBManager.UserLoggedHandler(OnLoginFB);
+			CBManager.instance.OnLoginFB += OnLoginFB;
 			CBManager.instance.LoginFB(FB.AccessToken);
 		}
 		else
@@ -423,7 +422,7 @@ public partial class MenuLogic : MonoBehaviour {
 			return;
 		}
 
-		DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget("Click");
+		MasterAudio.PlaySoundAndForget("Click");
 
 		friend = InputAddFriend.Text;
 		if (friend != string.Empty) // User not Empty
@@ -431,7 +430,7 @@ public partial class MenuLogic : MonoBehaviour {
 			menuTransition = true;
 			loadingMenu = true;
 			PleaseWait(1.5f);
-			CBManager.instance.OnContactAdded += new CBManager.FriendAddedHandler(OnAddFriend);
+			CBManager.instance.OnContactAdded += OnAddFriend;
 			CBManager.instance.SaveContact(friend,CBManager.eContactType.Friend);
 		}
 		else    // Errors
@@ -468,7 +467,7 @@ public partial class MenuLogic : MonoBehaviour {
 				StartCoroutine("ShowError","TXTERRORINACTION");
 			}
 		}
-		CBManager.instance.OnContactAdded -= new CBManager.FriendAddedHandler(OnAddFriend);
+		CBManager.instance.OnContactAdded -= OnAddFriend;
 	}
 
 	private void OnUserLogin(CBUser user, string error)
@@ -482,7 +481,7 @@ public partial class MenuLogic : MonoBehaviour {
 			prefssave = true;
 			
 			EPGUsername.text = user.username;
-			CBManager.instance.OnLeaderboardHighscoreForAccount += new CBManager.LeaderboardHighscoreForAccountHandler(OnLoadHighscoreForAccount);
+			CBManager.instance.OnLeaderboardHighscoreForAccount += OnLoadHighscoreForAccount;
 			CBManager.instance.LeaderboardHighscoreForAccount(Rankings,CBLeaderboardInterval.Total,CBManager.instance.loggedUser);
 
 			ShowSuccess("TXTLOGGEDINOK"); // Success!
@@ -495,12 +494,12 @@ public partial class MenuLogic : MonoBehaviour {
 
 			CBManager.instance.LeaderboardDailyPrize(Rankings,CBManager.instance.loggedUser);
 
-			CBManager.instance.OnInventoryLoaded += new CBManager.InventoryLoadedHandler(OnInventoryLoaded);
+			CBManager.instance.OnInventoryLoaded += OnInventoryLoaded;
 			CBManager.instance.LoadInventory(CBManager.instance.loggedUser,thisgameimgid);
 
 			SendNewRecords();
 
-			CBManager.instance.OnContactsLoaded += new CBManager.FriendsLoadedHandler(OnCheckFriendsInit);
+			CBManager.instance.OnContactsLoaded += OnCheckFriendsInit;
 			CBManager.instance.LoadContacts(CBManager.instance.loggedUser,CBManager.eContactType.Request);
 
 		}
@@ -518,7 +517,7 @@ public partial class MenuLogic : MonoBehaviour {
 				StartCoroutine("ShowError","TXTUSERPASSWRONG");
 			}
 		}
-		CBManager.instance.OnLogin -= new CBManager.UserLoggedHandler(OnUserLogin);
+		CBManager.instance.OnLogin -= OnUserLogin;
 	}
 
 	private void OnAutoLogin(CBUser user, string error)
@@ -528,18 +527,18 @@ public partial class MenuLogic : MonoBehaviour {
 		{
 			EPGUsername.text = user.username;
 			ShowSuccess("TXTLOGGEDINOK"); // Success!
-			CBManager.instance.OnLeaderboardHighscoreForAccount += new CBManager.LeaderboardHighscoreForAccountHandler(OnLoadHighscoreForAccount);
+			CBManager.instance.OnLeaderboardHighscoreForAccount += OnLoadHighscoreForAccount;
 			CBManager.instance.LeaderboardHighscoreForAccount(Rankings,CBLeaderboardInterval.Total,CBManager.instance.loggedUser);
 
 			CBManager.instance.LeaderboardDailyPrize(Rankings,CBManager.instance.loggedUser);
 
 
-			CBManager.instance.OnInventoryLoaded += new CBManager.InventoryLoadedHandler(OnInventoryLoaded);
+			CBManager.instance.OnInventoryLoaded += OnInventoryLoaded;
 			CBManager.instance.LoadInventory(CBManager.instance.loggedUser,thisgameimgid);
 
 
 			SendNewRecords();
-			CBManager.instance.OnContactsLoaded += new CBManager.FriendsLoadedHandler(OnCheckFriendsInit);
+			CBManager.instance.OnContactsLoaded += OnCheckFriendsInit;
 			CBManager.instance.LoadContacts(CBManager.instance.loggedUser,CBManager.eContactType.Request);
 
 		}
@@ -563,7 +562,7 @@ public partial class MenuLogic : MonoBehaviour {
 				ObscuredPrefs.DeleteKey("EPPass");
 			}
         }
-		CBManager.instance.OnLogin -= new CBManager.UserLoggedHandler(OnAutoLogin);
+		CBManager.instance.OnLogin -= OnAutoLogin;
 
 	}
 
@@ -572,7 +571,7 @@ public partial class MenuLogic : MonoBehaviour {
 	{
 		if (user != null)
 		{
-			CBManager.instance.OnLogin += new CBManager.UserLoggedHandler(OnUserLoginAfterCreate);
+			CBManager.instance.OnLogin += OnUserLoginAfterCreate;
 			CBManager.instance.Login(loginUsername,loginPassword);
 	    
 		}
@@ -609,7 +608,7 @@ public partial class MenuLogic : MonoBehaviour {
 				loadingMenu = false;
 			}
 		}
-		CBManager.instance.OnCreateUser -= new CBManager.UserCreatedHandler(OnCreateUser);
+		CBManager.instance.OnCreateUser -= OnCreateUser;
 	}
 
 	private void OnUserLoginAfterCreate(CBUser user, string error)
@@ -624,11 +623,11 @@ public partial class MenuLogic : MonoBehaviour {
 			prefssave = true;
 			
 			EPGUsername.text = user.username;
-			SolbeLixUsernameNewAcc.Text = string.Empty; ;
-			SolbeLixPasswordNewAcc.Text = string.Empty;;
-			SolbeLixEmailNewAcc.Text = string.Empty;;
+			SolbeLixUsernameNewAcc.Text = string.Empty;
+			SolbeLixPasswordNewAcc.Text = string.Empty;
+			SolbeLixEmailNewAcc.Text = string.Empty;
 			ShowSuccess("TXTACCOUNTCREATEOK"); // It worked! Success!
-			CBManager.instance.OnLeaderboardHighscoreForAccount += new CBManager.LeaderboardHighscoreForAccountHandler(OnLoadHighscoreForAccount);
+			CBManager.instance.OnLeaderboardHighscoreForAccount += OnLoadHighscoreForAccount;
 			CBManager.instance.LeaderboardHighscoreForAccount(Rankings,CBLeaderboardInterval.Total,CBManager.instance.loggedUser);
 
 			if (currentMenu == UIGroup.CreateSolbeLixAccFirst)
@@ -655,7 +654,7 @@ public partial class MenuLogic : MonoBehaviour {
 				StartCoroutine(ReturnToMainMenu());
 			}
 		}
-		CBManager.instance.OnLogin -= new CBManager.UserLoggedHandler(OnUserLoginAfterCreate);
+		CBManager.instance.OnLogin -= OnUserLoginAfterCreate;
 	}
 
 
@@ -678,7 +677,7 @@ public partial class MenuLogic : MonoBehaviour {
                 accountRecord = newrecord;
             }
         }
-        CBManager.instance.OnLeaderboardHighscoreForAccount -= new CBManager.LeaderboardHighscoreForAccountHandler(OnLoadHighscoreForAccount);
+        CBManager.instance.OnLeaderboardHighscoreForAccount -= OnLoadHighscoreForAccount;
 	}
 	
 	private void OnCheckScorePos(bool success, int position, string score, string error)
@@ -687,7 +686,7 @@ public partial class MenuLogic : MonoBehaviour {
 		{
 			UpdateNotification(position, score);
 		}
-		CBManager.instance.OnLeaderboardCheckScorePos -= new CBManager.LeaderboardCheckScorePosHandler(OnCheckScorePos);
+		CBManager.instance.OnLeaderboardCheckScorePos -= OnCheckScorePos;
 	}
 
 	private void SendNewRecords()
@@ -696,7 +695,7 @@ public partial class MenuLogic : MonoBehaviour {
 		{
 			if (ObscuredPrefs.GetInt("bestRecordNotSent11", 0) > 0)
 			{
-                CBManager.instance.OnLeaderboardScore += new CBManager.LeaderboardScoreHandler(OnScoreSent);
+                CBManager.instance.OnLeaderboardScore += OnScoreSent;
 				CBManager.instance.LeaderboardScore(Rankings,ObscuredPrefs.GetInt("bestRecordNotSent11", 0).ToString(), ObscuredPrefs.GetInt("bestRecordLevelNotSent11", 0).ToString());
 			}
 			
@@ -727,7 +726,7 @@ public partial class MenuLogic : MonoBehaviour {
 				StartCoroutine("ShowError","TXTERRORINCONNECTION");
 			}
 		}
-		CBManager.instance.OnLeaderboardScore -= new CBManager.LeaderboardScoreHandler(OnScoreSent);
+		CBManager.instance.OnLeaderboardScore -= OnScoreSent;
 	}
 	
 	public void OnDailyPrize(int DailyPrize, string error)
@@ -771,7 +770,7 @@ public partial class MenuLogic : MonoBehaviour {
 
 		showingPrize = false;
 
-		DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget("Click");
+		MasterAudio.PlaySoundAndForget("Click");
 
 		while (MenuPrize.localPosition.x > -5.74f) // (-5.68571,2,2-0
 		{

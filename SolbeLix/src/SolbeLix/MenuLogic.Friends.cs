@@ -88,16 +88,16 @@ namespace SolbeLix
 
                         CBLeaderboardScore score = scores[i];
 
-                        Transform riddenInstance = PoolManager.Pools["Menus"].Spawn("Rank");
-                        riddenInstance.parent = FriendsRankingsScreen;
-                        riddenInstance.gameObject.name = i.ToString();
-                        riddenInstance.localPosition = new Vector3(0, -i * 0.15f, -0.1f);
+                        Transform row = PoolManager.Pools["Menus"].Spawn("Rank");
+                        row.parent = FriendsRankingsScreen;
+                        row.gameObject.name = i.ToString();
+                        row.localPosition = new Vector3(0, -i * 0.15f, -0.1f);
 
-                        TextMeshPro txtNumbMesh = riddenInstance.Find("1Number").GetComponent<TextMeshPro>();
+                        TextMeshPro txtNumbMesh = row.Find("1Number").GetComponent<TextMeshPro>();
                         txtNumbMesh.text = "#" + score.rank.ToString();
 
-                        TextMeshPro txtUserMesh = riddenInstance.Find("2User").GetComponent<TextMeshPro>();
-                        TextMeshPro txtScoreMesh = riddenInstance.Find("3Score").GetComponent<TextMeshPro>();
+                        TextMeshPro txtUserMesh = row.Find("2User").GetComponent<TextMeshPro>();
+                        TextMeshPro txtScoreMesh = row.Find("3Score").GetComponent<TextMeshPro>();
                         txtUserMesh.text = score.user.username;
                         int scoreValue;
                         // score arrives as a string. When it parses as an int it is shown with the
@@ -179,16 +179,16 @@ namespace SolbeLix
 
                         CBLeaderboardScore score = scores[i];
 
-                        Transform riddenInstance = PoolManager.Pools["Menus"].Spawn("Rank");
-                        riddenInstance.parent = Your10BestScoresScreen;
-                        riddenInstance.gameObject.name = i.ToString();
-                        riddenInstance.localPosition = new Vector3(0, -i * 0.15f, -0.1f);
+                        Transform row = PoolManager.Pools["Menus"].Spawn("Rank");
+                        row.parent = Your10BestScoresScreen;
+                        row.gameObject.name = i.ToString();
+                        row.localPosition = new Vector3(0, -i * 0.15f, -0.1f);
 
-                        TextMeshPro txtNumbMesh = riddenInstance.Find("1Number").GetComponent<TextMeshPro>();
+                        TextMeshPro txtNumbMesh = row.Find("1Number").GetComponent<TextMeshPro>();
                         txtNumbMesh.text = "#" + score.rank.ToString();
 
-                        TextMeshPro txtUserMesh = riddenInstance.Find("2User").GetComponent<TextMeshPro>();
-                        TextMeshPro txtScoreMesh = riddenInstance.Find("3Score").GetComponent<TextMeshPro>();
+                        TextMeshPro txtUserMesh = row.Find("2User").GetComponent<TextMeshPro>();
+                        TextMeshPro txtScoreMesh = row.Find("3Score").GetComponent<TextMeshPro>();
                         txtUserMesh.text = string.Empty;
                         int scoreValue;
                         if (int.TryParse(score.score, out scoreValue))
@@ -343,21 +343,21 @@ namespace SolbeLix
                 {
                     CBUser user = friendshipRequestList[i];
 
-                    Transform riddenInstance = PoolManager.Pools["Menus"].Spawn("NewFriendRequest");
-                    riddenInstance.parent = CheckNewFriendsScreen;
+                    Transform row = PoolManager.Pools["Menus"].Spawn("NewFriendRequest");
+                    row.parent = CheckNewFriendsScreen;
                     // The row is named with its absolute index into friendshipRequestList, not its
                     // position on the page. The accept and ignore handlers parse this name back to
                     // find the user, so it must stay the list index.
-                    riddenInstance.gameObject.name = i.ToString();
-                    riddenInstance.localPosition = new Vector3(0, -counter * 0.24f, -0.1f);
+                    row.gameObject.name = i.ToString();
+                    row.localPosition = new Vector3(0, -counter * 0.24f, -0.1f);
 
-                    TextMeshPro txtUserMesh = riddenInstance.Find("1User").GetComponent<TextMeshPro>();
+                    TextMeshPro txtUserMesh = row.Find("1User").GetComponent<TextMeshPro>();
                     txtUserMesh.text = user.username;
 
-                    riddenInstance.Find("BtnIgnore").GetComponent<tk2dUIItem>().OnClickUIItem -= IgnoreFriendClick;
-                    riddenInstance.Find("BtnIgnore").GetComponent<tk2dUIItem>().OnClickUIItem += IgnoreFriendClick;
-                    riddenInstance.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem -= AcceptFriendClick;
-                    riddenInstance.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem += AcceptFriendClick;
+                    row.Find("BtnIgnore").GetComponent<tk2dUIItem>().OnClickUIItem -= IgnoreFriendClick;
+                    row.Find("BtnIgnore").GetComponent<tk2dUIItem>().OnClickUIItem += IgnoreFriendClick;
+                    row.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem -= AcceptFriendClick;
+                    row.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem += AcceptFriendClick;
 
                     counter++;
                 }
@@ -655,16 +655,16 @@ namespace SolbeLix
                 {
                     CBUser user = FBfriendsList[i];
 
-                    Transform riddenInstance = PoolManager.Pools["Menus"].Spawn("NewFBFriend");
-                    riddenInstance.parent = NewFBFriendsListScreen;
-                    riddenInstance.gameObject.name = i.ToString();
-                    riddenInstance.localPosition = new Vector3(0, -counter * 0.24f, -0.1f);
+                    Transform row = PoolManager.Pools["Menus"].Spawn("NewFBFriend");
+                    row.parent = NewFBFriendsListScreen;
+                    row.gameObject.name = i.ToString();
+                    row.localPosition = new Vector3(0, -counter * 0.24f, -0.1f);
 
-                    TextMeshPro txtUserMesh = riddenInstance.Find("1User").GetComponent<TextMeshPro>();
+                    TextMeshPro txtUserMesh = row.Find("1User").GetComponent<TextMeshPro>();
                     txtUserMesh.text = user.username;
 
-                    riddenInstance.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem -= AddNewFBFriendClick;
-                    riddenInstance.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem += AddNewFBFriendClick;
+                    row.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem -= AddNewFBFriendClick;
+                    row.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem += AddNewFBFriendClick;
 
                     counter++;
                 }
@@ -766,16 +766,16 @@ namespace SolbeLix
                 {
                     CBUser user = friendsList[i];
 
-                    Transform riddenInstance = PoolManager.Pools["Menus"].Spawn("FriendListMember");
-                    riddenInstance.parent = FriendsListScreen;
-                    riddenInstance.gameObject.name = i.ToString();
-                    riddenInstance.localPosition = new Vector3(0, -counter * 0.24f, -0.1f);
+                    Transform row = PoolManager.Pools["Menus"].Spawn("FriendListMember");
+                    row.parent = FriendsListScreen;
+                    row.gameObject.name = i.ToString();
+                    row.localPosition = new Vector3(0, -counter * 0.24f, -0.1f);
 
-                    TextMeshPro txtUserMesh = riddenInstance.Find("1User").GetComponent<TextMeshPro>();
+                    TextMeshPro txtUserMesh = row.Find("1User").GetComponent<TextMeshPro>();
                     txtUserMesh.text = user.username;
 
-                    riddenInstance.Find("BtnRemove").GetComponent<tk2dUIItem>().OnClickUIItem -= RemoveFriendClick;
-                    riddenInstance.Find("BtnRemove").GetComponent<tk2dUIItem>().OnClickUIItem += RemoveFriendClick;
+                    row.Find("BtnRemove").GetComponent<tk2dUIItem>().OnClickUIItem -= RemoveFriendClick;
+                    row.Find("BtnRemove").GetComponent<tk2dUIItem>().OnClickUIItem += RemoveFriendClick;
 
                     counter++;
                 }

@@ -2,7 +2,6 @@ using System.Collections;
 using PathologicalGames;
 using DarkTonic.MasterAudio;
 using UnityEngine;
-using SolbeLix;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 

@@ -77,7 +77,7 @@ namespace SolbeLix
 						bestDistance = 9999999f;
 						foreach (tk2dUIItem uiitem in items)
 						{
-							if (uiitem != ActiveUIITem && uiitem.Selectable != tk2dUIItem.SelectableUI.NotSelectable)
+							if (uiitem != ActiveUIITem && uiitem.Selectable != tk2dUIItem.SelectableUI.None)
 							{
 								distance = (uiitem.transform.position.y - currentPos) * sign;
 								if (distance > 0f)
@@ -109,14 +109,14 @@ namespace SolbeLix
 					{
 						bestDistance = 9999999f;
 						candidate = null;
-						foreach (tk2dUIItem uiitem2 in items)
+						foreach (tk2dUIItem uiitem in items)
 						{
-							if (uiitem2 != ActiveUIITem && uiitem2.Selectable != tk2dUIItem.SelectableUI.NotSelectable)
+							if (uiitem != ActiveUIITem && uiitem.Selectable != tk2dUIItem.SelectableUI.None)
 							{
-								distance = (uiitem2.transform.position.y - 9999f) * sign;
+								distance = (uiitem.transform.position.y - 9999f) * sign;
 								if (distance < bestDistance)
 								{
-									candidate = uiitem2;
+									candidate = uiitem;
 									bestDistance = distance;
 								}
 							}
@@ -270,19 +270,19 @@ namespace SolbeLix
 		/// </summary>
 		private void HUDShow()
 		{
-			Color a = Color.white;
-			hudBottom.color = a;
-			hudCenter.color = a;
-			hudExplosions.color = a;
-			hudLeft.color = a;
-			hudLevel.color = a;
-			hudRight.color = a;
-			hudScore.color = a;
-			hudExplosionsIcon.color = a;
-			hudIconPU1.color = a;
-			hudIconPU2.color = a;
-			hudIconPU3.color = a;
-			hudIconPU4.color = a;
+			Color color = Color.white;
+			hudBottom.color = color;
+			hudCenter.color = color;
+			hudExplosions.color = color;
+			hudLeft.color = color;
+			hudLevel.color = color;
+			hudRight.color = color;
+			hudScore.color = color;
+			hudExplosionsIcon.color = color;
+			hudIconPU1.color = color;
+			hudIconPU2.color = color;
+			hudIconPU3.color = color;
+			hudIconPU4.color = color;
 		}
 
 		/// <summary>
@@ -317,7 +317,7 @@ namespace SolbeLix
 			bool showNow = false;
 			if (!powerUpDoubleExplosionAvailable && accountRecord > 100000)
 			{
-				CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("PowerUpDoubleExplosion", true);
+				ObscuredPrefs.SetBool("PowerUpDoubleExplosion", true);
 				powerUpDoubleExplosionAvailable = true;
 				showNow = true;
 				if (CBManager.instance.loggedUser != null)
@@ -328,43 +328,43 @@ namespace SolbeLix
 					CBManager.instance.UpdateInventory(item);
 				}
 			}
-			if (!powerUpQuickerGemsAvailable && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("GamesPlayed") >= 200)
+			if (!powerUpQuickerGemsAvailable && ObscuredPrefs.GetInt("GamesPlayed") >= 200)
 			{
-				CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("PowerUpQuickerGems", true);
+				ObscuredPrefs.SetBool("PowerUpQuickerGems", true);
 				powerUpQuickerGemsAvailable = true;
 				showNow = true;
 				if (CBManager.instance.loggedUser != null)
 				{
-					CBInventory item2 = new CBInventory();
-					item2.name = "EPChainReactionPUQuickerGems";
-					item2.quantity = 1;
-					CBManager.instance.UpdateInventory(item2);
+					CBInventory item = new CBInventory();
+					item.name = "EPChainReactionPUQuickerGems";
+					item.quantity = 1;
+					CBManager.instance.UpdateInventory(item);
 				}
 			}
-			if (!powerUpExplosionTimeAvailable && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("MaxLevelReached") >= 30)
+			if (!powerUpExplosionTimeAvailable && ObscuredPrefs.GetInt("MaxLevelReached") >= 30)
 			{
-				CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("PowerUpExplosionTime", true);
+				ObscuredPrefs.SetBool("PowerUpExplosionTime", true);
 				powerUpExplosionTimeAvailable = true;
 				showNow = true;
 				if (CBManager.instance.loggedUser != null)
 				{
-					CBInventory item3 = new CBInventory();
-					item3.name = "EPChainReactionPUExplosionTime";
-					item3.quantity = 1;
-					CBManager.instance.UpdateInventory(item3);
+					CBInventory item = new CBInventory();
+					item.name = "EPChainReactionPUExplosionTime";
+					item.quantity = 1;
+					CBManager.instance.UpdateInventory(item);
 				}
 			}
 			if (!powerUpLessGemsAvailable && explosionSize >= 5 && explosionTime >= 5)
 			{
-				CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("PowerUpLessGems", true);
+				ObscuredPrefs.SetBool("PowerUpLessGems", true);
 				powerUpLessGemsAvailable = true;
 				showNow = true;
 				if (CBManager.instance.loggedUser != null)
 				{
-					CBInventory item4 = new CBInventory();
-					item4.name = "EPChainReactionPULessGems";
-					item4.quantity = 1;
-					CBManager.instance.UpdateInventory(item4);
+					CBInventory item = new CBInventory();
+					item.name = "EPChainReactionPULessGems";
+					item.quantity = 1;
+					CBManager.instance.UpdateInventory(item);
 				}
 			}
 			if (showNow)
@@ -385,10 +385,10 @@ namespace SolbeLix
 			powerUpLessGems = false;
 			showingPowerUpExpl = 0;
 			powerUpExplanationTrans.localPosition = new Vector3(-2f, powerUpExplanationTrans.localPosition.y, powerUpExplanationTrans.localPosition.z);
-			powerUpDoubleExplosionAvailable = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("PowerUpDoubleExplosion", false);
-			powerUpQuickerGemsAvailable = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("PowerUpQuickerGems", false);
-			powerUpExplosionTimeAvailable = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("PowerUpExplosionTime", false);
-			powerUpLessGemsAvailable = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("PowerUpLessGems", false);
+			powerUpDoubleExplosionAvailable = ObscuredPrefs.GetBool("PowerUpDoubleExplosion", false);
+			powerUpQuickerGemsAvailable = ObscuredPrefs.GetBool("PowerUpQuickerGems", false);
+			powerUpExplosionTimeAvailable = ObscuredPrefs.GetBool("PowerUpExplosionTime", false);
+			powerUpLessGemsAvailable = ObscuredPrefs.GetBool("PowerUpLessGems", false);
 		}
 
 		/// <summary>
@@ -398,53 +398,53 @@ namespace SolbeLix
 		/// </summary>
 		private bool ChargePowerUps()
 		{
-			int num = 0;
+			int selected = 0;
 			if (powerUpSecondExpl)
 			{
-				num++;
+				selected++;
 			}
 			if (powerUpQuickerGems)
 			{
-				num++;
+				selected++;
 			}
 			if (powerUpExplosionTime)
 			{
-				num++;
+				selected++;
 			}
 			if (powerUpLessGems)
 			{
-				num++;
+				selected++;
 			}
-			int num2;
-			switch (num)
+			int cost;
+			switch (selected)
 			{
 			case 1:
-				num2 = 100;
+				cost = 100;
 				break;
 			case 2:
-				num2 = 300;
+				cost = 300;
 				break;
 			case 3:
-				num2 = 700;
+				cost = 700;
 				break;
 			case 4:
-				num2 = 1500;
+				cost = 1500;
 				break;
 			default:
-				num2 = 0;
+				cost = 0;
 				break;
 			}
 			// When the player cannot afford it, nothing is deducted or saved. With no power-ups
 			// selected the cost is 0, and the call still succeeds.
-			if (num2 > ChainPoints)
+			if (cost > ChainPoints)
 			{
 				return false;
 			}
-			SendAnalyticsWithPlatform("StartGamePowerUps_" + num2, UniRate.Instance.usedDays.ToString(), -1);
-			ChainPoints -= num2;
-			CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetInt("ChainPoints", ChainPoints);
+			SendAnalyticsWithPlatform("StartGamePowerUps_" + cost, UniRate.Instance.usedDays.ToString());
+			ChainPoints -= cost;
+			ObscuredPrefs.SetInt("ChainPoints", ChainPoints);
 			// The balance is saved at once, so the charge survives a quit right after it.
-			CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.Save();
+			ObscuredPrefs.Save();
 			UpdateChainPointsTXT();
 			return true;
 		}
@@ -455,11 +455,11 @@ namespace SolbeLix
 		/// </summary>
 		private void UpdateEnabledPowerUps()
 		{
-			int num = 0;
-			Color color = new Color(1f, 1f, 1f, 0.2f);
-			Color32 color2 = new Color32(222, 255, 252, byte.MaxValue);
-			Color32 color3 = new Color32(74, 113, 109, byte.MaxValue);
-			Color32 color4 = new Color32(222, 255, 252, 51);
+			int selected = 0;
+			Color lockedColor = new Color(1f, 1f, 1f, 0.2f);
+			Color32 offButtonColor = new Color32(222, 255, 252, byte.MaxValue);
+			Color32 selectedButtonColor = new Color32(74, 113, 109, byte.MaxValue);
+			Color32 lockedButtonColor = new Color32(222, 255, 252, 51);
 			if (powerUpDoubleExplosionAvailable)
 			{
 				powerUpDoubleExplosionUIItem.enabled = true;
@@ -468,22 +468,22 @@ namespace SolbeLix
 				if (powerUpSecondExpl)
 				{
 					powerUpDoubleExplosionButton.SetSprite("Button");
-					powerUpDoubleExplosionButton.color = color3;
-					num++;
+					powerUpDoubleExplosionButton.color = selectedButtonColor;
+					selected++;
 				}
 				else
 				{
 					powerUpDoubleExplosionButton.SetSprite("button clear");
-					powerUpDoubleExplosionButton.color = color2;
+					powerUpDoubleExplosionButton.color = offButtonColor;
 				}
 			}
 			else
 			{
 				powerUpDoubleExplosionButton.SetSprite("button clear");
 				powerUpDoubleExplosionUIItem.enabled = false;
-				powerUpDoubleExplosionSprite.color = color;
-				powerUpDoubleExplosionText.color = color;
-				powerUpDoubleExplosionButton.color = color4;
+				powerUpDoubleExplosionSprite.color = lockedColor;
+				powerUpDoubleExplosionText.color = lockedColor;
+				powerUpDoubleExplosionButton.color = lockedButtonColor;
 			}
 			if (powerUpQuickerGemsAvailable)
 			{
@@ -492,21 +492,21 @@ namespace SolbeLix
 				if (powerUpQuickerGems)
 				{
 					powerUpQuickGemsButton.SetSprite("Button");
-					powerUpQuickGemsButton.color = color3;
-					num++;
+					powerUpQuickGemsButton.color = selectedButtonColor;
+					selected++;
 				}
 				else
 				{
 					powerUpQuickGemsButton.SetSprite("button clear");
-					powerUpQuickGemsButton.color = color2;
+					powerUpQuickGemsButton.color = offButtonColor;
 				}
 			}
 			else
 			{
 				powerUpQuickGemsButton.SetSprite("button clear");
 				powerUpQuickGemsUIItem.enabled = false;
-				powerUpQuickGemsSprite.color = color;
-				powerUpQuickGemsButton.color = color4;
+				powerUpQuickGemsSprite.color = lockedColor;
+				powerUpQuickGemsButton.color = lockedButtonColor;
 			}
 			if (powerUpExplosionTimeAvailable)
 			{
@@ -516,22 +516,22 @@ namespace SolbeLix
 				if (powerUpExplosionTime)
 				{
 					powerUpExplosionTimeButton.SetSprite("Button");
-					powerUpExplosionTimeButton.color = color3;
-					num++;
+					powerUpExplosionTimeButton.color = selectedButtonColor;
+					selected++;
 				}
 				else
 				{
 					powerUpExplosionTimeButton.SetSprite("button clear");
-					powerUpExplosionTimeButton.color = color2;
+					powerUpExplosionTimeButton.color = offButtonColor;
 				}
 			}
 			else
 			{
 				powerUpExplosionTimeButton.SetSprite("button clear");
 				powerUpExplosionTimeUIItem.enabled = false;
-				powerUpInitialExplosionTimeSprite.color = color;
-				powerUpInitialExplosionTimeText.color = color;
-				powerUpExplosionTimeButton.color = color4;
+				powerUpInitialExplosionTimeSprite.color = lockedColor;
+				powerUpInitialExplosionTimeText.color = lockedColor;
+				powerUpExplosionTimeButton.color = lockedButtonColor;
 			}
 			if (powerUpLessGemsAvailable)
 			{
@@ -541,24 +541,24 @@ namespace SolbeLix
 				if (powerUpLessGems)
 				{
 					powerUpLessGemsButton.SetSprite("Button");
-					powerUpLessGemsButton.color = color3;
-					num++;
+					powerUpLessGemsButton.color = selectedButtonColor;
+					selected++;
 				}
 				else
 				{
 					powerUpLessGemsButton.SetSprite("button clear");
-					powerUpLessGemsButton.color = color2;
+					powerUpLessGemsButton.color = offButtonColor;
 				}
 			}
 			else
 			{
 				powerUpLessGemsButton.SetSprite("button clear");
 				powerUpLessGemsUIItem.enabled = false;
-				powerUpLessGemsSprite.color = color;
-				powerUpLessGemsText.color = color;
-				powerUpLessGemsButton.color = color4;
+				powerUpLessGemsSprite.color = lockedColor;
+				powerUpLessGemsText.color = lockedColor;
+				powerUpLessGemsButton.color = lockedButtonColor;
 			}
-			switch (num)
+			switch (selected)
 			{
 			case 1:
 				powerUpCostTXT.text = "100";
@@ -705,10 +705,10 @@ namespace SolbeLix
 					MasterAudio.PlaySoundAndForget("Click");
 					// The last saved selection is restored only for power-ups that are still
 					// unlocked.
-					powerUpSecondExpl = (powerUpDoubleExplosionAvailable && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("powerUpSecondExplEnabled"));
-					powerUpQuickerGems = (powerUpQuickerGemsAvailable && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("powerUpQuickerGemsEnabled"));
-					powerUpExplosionTime = (powerUpExplosionTimeAvailable && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("powerUpExplosionTimeEnabled"));
-					powerUpLessGems = (powerUpLessGemsAvailable && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetBool("powerUpLessGemsEnabled"));
+					powerUpSecondExpl = (powerUpDoubleExplosionAvailable && ObscuredPrefs.GetBool("powerUpSecondExplEnabled"));
+					powerUpQuickerGems = (powerUpQuickerGemsAvailable && ObscuredPrefs.GetBool("powerUpQuickerGemsEnabled"));
+					powerUpExplosionTime = (powerUpExplosionTimeAvailable && ObscuredPrefs.GetBool("powerUpExplosionTimeEnabled"));
+					powerUpLessGems = (powerUpLessGemsAvailable && ObscuredPrefs.GetBool("powerUpLessGemsEnabled"));
 					UpdateEnabledPowerUps();
 					StartCoroutine("ChangeMenu", UIGroup.PowerUpsMenu);
 				}
@@ -718,7 +718,7 @@ namespace SolbeLix
 					powerUpQuickerGems = false;
 					powerUpExplosionTime = false;
 					powerUpLessGems = false;
-					SendAnalyticsWithPlatform("StartGameNoPU", UniRate.Instance.usedDays.ToString(), -1);
+					SendAnalyticsWithPlatform("StartGameNoPU", UniRate.Instance.usedDays.ToString());
 					StartGame();
 				}
 			}
@@ -739,7 +739,7 @@ namespace SolbeLix
 					StartCoroutine(DoStartNewGame());
 					return true;
 				}
-				SendAnalyticsWithPlatform("StartGamePowerUpsNOCP", UniRate.Instance.usedDays.ToString(), -1);
+				SendAnalyticsWithPlatform("StartGamePowerUpsNOCP", UniRate.Instance.usedDays.ToString());
 				if (IAPactive)
 				{
 					StartCoroutine("ChangeMenu", UIGroup.StoreFromPowerUps);
@@ -757,15 +757,15 @@ namespace SolbeLix
 		/// </summary>
 		private void UpdateIngamePowerUpIcons()
 		{
-			float num = 31.7f;
-			int num2 = 0;
+			float iconX = 31.7f;
+			int shown = 0;
 			if (powerUpSecondExpl)
 			{
-				num2++;
+				shown++;
 				powerUpIngameDoubleExplosion.SetActive(true);
 				hudIconPU1.color = Color.white;
-				powerUpIngameDoubleExplosionTrans.localPosition = new Vector3(num, powerUpIngameDoubleExplosionTrans.localPosition.y, powerUpIngameDoubleExplosionTrans.localPosition.z);
-				num += 10f;
+				powerUpIngameDoubleExplosionTrans.localPosition = new Vector3(iconX, powerUpIngameDoubleExplosionTrans.localPosition.y, powerUpIngameDoubleExplosionTrans.localPosition.z);
+				iconX += 10f;
 			}
 			else
 			{
@@ -773,10 +773,10 @@ namespace SolbeLix
 			}
 			if (powerUpQuickerGems)
 			{
-				num2++;
+				shown++;
 				powerUpIngameQuickGems.SetActive(true);
-				powerUpIngameQuickGemsTrans.localPosition = new Vector3(num, powerUpIngameQuickGemsTrans.localPosition.y, powerUpIngameQuickGemsTrans.localPosition.z);
-				num += 10f;
+				powerUpIngameQuickGemsTrans.localPosition = new Vector3(iconX, powerUpIngameQuickGemsTrans.localPosition.y, powerUpIngameQuickGemsTrans.localPosition.z);
+				iconX += 10f;
 			}
 			else
 			{
@@ -784,10 +784,10 @@ namespace SolbeLix
 			}
 			if (powerUpExplosionTime)
 			{
-				num2++;
+				shown++;
 				powerUpIngameExplosionTime.SetActive(true);
-				powerUpIngameExplosionTimeTrans.localPosition = new Vector3(num, powerUpIngameExplosionTimeTrans.localPosition.y, powerUpIngameExplosionTimeTrans.localPosition.z);
-				num += 10f;
+				powerUpIngameExplosionTimeTrans.localPosition = new Vector3(iconX, powerUpIngameExplosionTimeTrans.localPosition.y, powerUpIngameExplosionTimeTrans.localPosition.z);
+				iconX += 10f;
 			}
 			else
 			{
@@ -795,16 +795,16 @@ namespace SolbeLix
 			}
 			if (powerUpLessGems)
 			{
-				num2++;
+				shown++;
 				powerUpIngameLessGems.SetActive(true);
-				powerUpIngameLessGemsTrans.localPosition = new Vector3(num, powerUpIngameLessGemsTrans.localPosition.y, powerUpIngameLessGemsTrans.localPosition.z);
-				num += 10f;
+				powerUpIngameLessGemsTrans.localPosition = new Vector3(iconX, powerUpIngameLessGemsTrans.localPosition.y, powerUpIngameLessGemsTrans.localPosition.z);
+				iconX += 10f;
 			}
 			else
 			{
 				powerUpIngameLessGems.SetActive(false);
 			}
-			switch (num2)
+			switch (shown)
 			{
 			case 1:
 				explosionTXT.localPosition = new Vector3(-146f, explosionTXT.localPosition.y, explosionTXT.localPosition.z);
@@ -846,7 +846,7 @@ namespace SolbeLix
 				// HUDHide is stopped before HUDShow, or an ongoing fade would undo the full
 				// opacity.
 				StopCoroutine("HUDHide");
-				Screen.sleepTimeout = -1;
+				Screen.sleepTimeout = SleepTimeout.NeverSleep;
 				Analytics.gua.sendAppScreenHit("New Game");
 				HUDShow();
 				NewLevelScreen.gameObject.SetActive(true);

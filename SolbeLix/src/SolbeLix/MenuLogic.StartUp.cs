@@ -50,11 +50,11 @@ namespace SolbeLix
             loadingMenu = true;
             PleaseWait(0.6f);
             purchasingIAP = receipt.PurchasedItem.Id;
-            CheckAndroid(receipt, new System.Action(ApplyPurchasedItem));
+            CheckAndroid(receipt, ApplyPurchasedItem);
             // Both handlers are removed once a purchase completes, so each purchase request gets
             // exactly one completion or failure callback.
-            Unibiller.onPurchaseFailed -= new System.Action<Unibill.PurchaseFailedEvent>(onPurchaseFailed);
-            Unibiller.onPurchaseCompleteEvent -= new System.Action<Unibill.PurchaseEvent>(onPurchaseCompleted);
+            Unibiller.onPurchaseFailed -= onPurchaseFailed;
+            Unibiller.onPurchaseCompleteEvent -= onPurchaseCompleted;
         }
 
         private void onPurchaseRefunded(PurchasableItem item)
@@ -70,17 +70,17 @@ namespace SolbeLix
             {
                 restoringPurchase = true;
                 purchasingIAP = receipt.PurchasedItem.Id;
-                CheckAndroid(receipt, new System.Action(ApplyPurchasedItem));
+                CheckAndroid(receipt, ApplyPurchasedItem);
             }
             // This restore handler is also one-shot and is removed whatever the purchase type.
-            Unibiller.onPurchaseCompleteEvent -= new System.Action<Unibill.PurchaseEvent>(onRestoreCompleted);
+            Unibiller.onPurchaseCompleteEvent -= onRestoreCompleted;
         }
 
         private void onTransactionsRestored(bool success)
         {
             // The handler is unsubscribed first, so a later restore request has to subscribe it
             // again.
-            Unibiller.onTransactionsRestored -= new System.Action<bool>(onTransactionsRestored);
+            Unibiller.onTransactionsRestored -= onTransactionsRestored;
             if (success)
             {
                 StartCoroutine(onTransactionsRestoredDelayed());
@@ -88,7 +88,7 @@ namespace SolbeLix
             }
             loadingMenu = false;
             menuTransition = false;
-            MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
+            MasterAudio.PlaySoundAndForget("Click");
             StartCoroutine("ShowError", "TXTERRORINACTION");
             userRequestRestore = false;
             automaticRequestRestore = false;
@@ -114,7 +114,7 @@ namespace SolbeLix
             if (userRequestRestore)
             {
                 menuTransition = false;
-                MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
+                MasterAudio.PlaySoundAndForget("Click");
                 StartCoroutine("ShowError", "TXTYOUDIDNTPURCHASE");
             }
             else if (automaticRequestRestore)
@@ -144,14 +144,14 @@ namespace SolbeLix
             string asseturl = "https://games.example/NewBundles/Android/othergames";
             WWW www = new WWW(url);
             yield return www;
-            Hashtable othergameshashprov = MiniJsonExtensions.hashtableFromJson(www.text);
+            Hashtable otherGamesInfo = MiniJsonExtensions.hashtableFromJson(www.text);
             www.Dispose();
-            if (othergameshashprov != null && othergameshashprov.ContainsKey("version"))
+            if (otherGamesInfo != null && otherGamesInfo.ContainsKey("version"))
             {
                 int version;
                 // If the version field is not an integer the download is abandoned, since it is
                 // the cache key below.
-                if (!int.TryParse(othergameshashprov["version"].ToString(), out version))
+                if (!int.TryParse(otherGamesInfo["version"].ToString(), out version))
                 {
                     Debug.Log("Error parsing file version");
                     yield break;
@@ -174,7 +174,7 @@ namespace SolbeLix
                 AssetBundleRequest request = bundle.LoadAssetAsync("OtherSolbeLix", typeof(GameObject));
                 yield return request;
                 spriteColOtherGames = (request.asset as GameObject).GetComponent<tk2dSpriteCollectionData>();
-                othergameshash = (Hashtable)othergameshashprov["games"];
+                othergameshash = (Hashtable)otherGamesInfo["games"];
                 // Unload(false) frees the bundle but keeps the assets already loaded from it,
                 // including the sprite collection in use.
                 bundle.Unload(false);
@@ -202,11 +202,11 @@ namespace SolbeLix
                 userRequestRestore = true;
                 loadingMenu = true;
                 PleaseWait(0.3f);
-                MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
+                MasterAudio.PlaySoundAndForget("Click");
                 RestoreTransactions();
                 return;
             }
-            MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
+            MasterAudio.PlaySoundAndForget("Click");
             StartCoroutine("ShowError", "TXTERRORINACTION");
         }
 
@@ -229,12 +229,12 @@ namespace SolbeLix
             restoringPurchase = false;
             // The seed is set from the clock so each session gets different crypto keys for the
             // obscured values below.
-            UnityEngine.Random.seed = System.Environment.TickCount;
-            ObscuredInt.SetNewCryptoKey(UnityEngine.Random.Range(-2147483648, 2147483647));
-            ObscuredFloat.SetNewCryptoKey(UnityEngine.Random.Range(-2147483648, 2147483647));
+            Random.seed = System.Environment.TickCount;
+            ObscuredInt.SetNewCryptoKey(Random.Range(int.MinValue, int.MaxValue));
+            ObscuredFloat.SetNewCryptoKey(Random.Range(int.MinValue, int.MaxValue));
             ObscuredBool.SetNewCryptoKey((byte)Random.Range(0, 256));
             ObscuredPrefs.InitPrefs();
-            ObscuredPrefs.onAlterationDetected = new System.Action(OnAlterationDetected);
+            ObscuredPrefs.onAlterationDetected = OnAlterationDetected;
             ResetEnabledPowerUps();
             UImats.matUIItem = matMenu;
             UImats.matUIItemOutline = matMenuOutline;
@@ -247,7 +247,7 @@ namespace SolbeLix
             gamepaused = false;
             gamepausescreen = GamePauseGroup.Pause;
             accountRecord = ObscuredPrefs.GetInt("bestRecordNotSent11", 0);
-            Screen.sleepTimeout = -2;
+            Screen.sleepTimeout = SleepTimeout.SystemSetting;
             Rankings = new CBLeaderboard(5L, "Chain Reaction Highscores", "Chain Reaction Highscores Leaderboard");
             MusicLevel = Mathf.Clamp01(PlayerPrefs.GetFloat("MusicLevel", 1f));
             SFXLevel = Mathf.Clamp01(PlayerPrefs.GetFloat("SFXLevel", 1f));
@@ -256,7 +256,7 @@ namespace SolbeLix
             // This is the height/width ratio. For 1920x1080 landscape it is 0.5625, so the menu
             // camera size becomes about 1.0, the game camera size 75 and the in-game menu scale
             // 0.75.
-            float screenFactor = (float)Screen.height / (float)Screen.width;
+            float screenFactor = (float)Screen.height / Screen.width;
             if (screenFactor >= 0.56f)
             {
                 MenuCameraCam.orthographicSize = 1.777444f * screenFactor;
@@ -271,7 +271,7 @@ namespace SolbeLix
             InGameMenu.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
             // The ratio is now width/height. Thresholds are tested from widest down, so their
             // order matters, e.g. 16:9 (1.78) takes the first branch.
-            screenFactor = (float)Screen.width / (float)Screen.height;
+            screenFactor = (float)Screen.width / Screen.height;
             if (screenFactor >= 1.76f)
             {
                 GameCameraCont.position = new Vector3(GameCameraCont.position.x, 149f, GameCameraCont.position.z);
@@ -328,10 +328,10 @@ namespace SolbeLix
                 currentMenu = UIGroup.LanguagesFirst;
                 Transform parent = LanguagesScreen.Find("Content/");
                 Transform lan = parent.Find(Language.CurrentLanguage().ToString());
-                float yex = 0f - lan.localPosition.y - 0.0477746f;
+                float offset = -lan.localPosition.y - 0.0477746f;
                 // This is the same offset-to-percentage mapping PressX uses to keep the selected
                 // language in view.
-                LanguagesScreen.GetComponent<tk2dUIScrollableArea>().SetScrollPercentWithoutEvent(yex / 7.5078874f);
+                LanguagesScreen.GetComponent<tk2dUIScrollableArea>().SetScrollPercentWithoutEvent(offset / 7.5078874f);
                 MainMenuScreen.localPosition = new Vector3(-5.74f, MainMenuScreen.localPosition.y, MainMenuScreen.localPosition.z);
                 MainMenuScreen.gameObject.SetActive(false);
                 GameTitleTrans.localPosition = new Vector3(-3.15f, GameTitleTrans.localPosition.y, GameTitleTrans.localPosition.z);
@@ -367,7 +367,7 @@ namespace SolbeLix
         {
             float deltaTime = Time.deltaTime;
             // Stones are in fixed slots; empty slots are skipped.
-            for (int x = 0; x < 21; x++)
+            for (int x = 0; x < menuStones.Length; x++)
             {
                 MenuStone stone = menuStones[x];
                 if (stone != null)
@@ -378,22 +378,22 @@ namespace SolbeLix
                     if (stone.trans.position.x < 498.24f)
                     {
                         stone.trans.Translate(498.24f - stone.trans.position.x, 0f, 0f, Space.World);
-                        stone.direction = new Vector2(0f - stone.direction.x, stone.direction.y);
+                        stone.direction = new Vector2(-stone.direction.x, stone.direction.y);
                     }
                     else if (stone.trans.position.x > 501.76f)
                     {
                         stone.trans.Translate(501.76f - stone.trans.position.x, 0f, 0f, Space.World);
-                        stone.direction = new Vector2(0f - stone.direction.x, stone.direction.y);
+                        stone.direction = new Vector2(-stone.direction.x, stone.direction.y);
                     }
                     if (stone.trans.position.y < -1.3f)
                     {
                         stone.trans.Translate(0f, -1.3f - stone.trans.position.y, 0f, Space.World);
-                        stone.direction = new Vector2(stone.direction.x, 0f - stone.direction.y);
+                        stone.direction = new Vector2(stone.direction.x, -stone.direction.y);
                     }
                     else if (stone.trans.position.y > 1.3f)
                     {
                         stone.trans.Translate(0f, 1.3f - stone.trans.position.y, 0f, Space.World);
-                        stone.direction = new Vector2(stone.direction.x, 0f - stone.direction.y);
+                        stone.direction = new Vector2(stone.direction.x, -stone.direction.y);
                     }
                     stone.trans.Rotate(stone.rotation);
                 }
@@ -455,7 +455,7 @@ namespace SolbeLix
                 // well, which is loaded in Awake from the same stored best.
                 if (score > accountRecord)
                 {
-                    MasterAudio.PlaySoundAndForget("NewRecord", 1f, null, 2.2f, null);
+                    MasterAudio.PlaySoundAndForget("NewRecord", 1f, null, 2.2f);
                     if (GameOverSCP.gameObject.activeInHierarchy)
                         GameOverSCP.IsNewRecord();
                     accountRecord = score;
@@ -505,109 +505,109 @@ namespace SolbeLix
             {
                 // Navigation works only while paused or game-paused, and not during loading or
                 // transitions.
-                if (!(!paused && !gamepaused) && (ControlLogic.instance.padRepeat == 0f || ControlLogic.instance.padRepeat > 0.8f) && !loadingMenu && !menuTransition && !(ActiveMenu == null))
+                if ((paused || gamepaused) && (ControlLogic.instance.padRepeat == 0f || ControlLogic.instance.padRepeat > 0.8f) && !loadingMenu && !menuTransition && ActiveMenu != null)
                 {
                     tk2dUIItem[] allItems = ActiveMenu.GetComponentsInChildren<tk2dUIItem>();
-                    tk2dUIItem item2 = null;
+                    tk2dUIItem candidate = null;
                     // While a dialog is open, horizontal input only moves focus to its OK button.
                     if (showingError)
                     {
-                        item2 = MenuError.Find("BtnOK").GetComponent<tk2dUIItem>();
-                        if (ActiveUIITem != item2)
+                        candidate = MenuError.Find("BtnOK").GetComponent<tk2dUIItem>();
+                        if (ActiveUIITem != candidate)
                         {
-                            MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
+                            MasterAudio.PlaySoundAndForget("Click");
                             if (ActiveUIITem != null) ActiveUIITem.Exit();
-                            ActiveUIITem = item2;
+                            ActiveUIITem = candidate;
                             ActiveUIITem.Select();
                         }
                     }
                     else if (showingNewInThisVersion)
                     {
-                        item2 = MenuNewInThisVersion.Find("BtnOK").GetComponent<tk2dUIItem>();
-                        if (ActiveUIITem != item2)
+                        candidate = MenuNewInThisVersion.Find("BtnOK").GetComponent<tk2dUIItem>();
+                        if (ActiveUIITem != candidate)
                         {
-                            MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
+                            MasterAudio.PlaySoundAndForget("Click");
                             if (ActiveUIITem != null) ActiveUIITem.Exit();
-                            ActiveUIITem = item2;
+                            ActiveUIITem = candidate;
                             ActiveUIITem.Select();
                         }
                     }
                     else if (ActiveUIITem != null)
                     {
-                        float ourX = ActiveUIITem.transform.position.x;
-                        float score2 = 9999999f;
-                        foreach (tk2dUIItem i in allItems)
+                        float currentPos = ActiveUIITem.transform.position.x;
+                        float bestDistance = 9999999f;
+                        foreach (tk2dUIItem uiitem in allItems)
                         {
                             // Items in the same column as the current one are ignored, since
                             // horizontal moves must change column.
-                            if (!(i == ActiveUIITem) && i.Selectable != tk2dUIItem.SelectableUI.None && !Mathf.Approximately(ActiveUIITem.transform.position.x, i.transform.position.x))
+                            if (uiitem != ActiveUIITem && uiitem.Selectable != tk2dUIItem.SelectableUI.None && !Mathf.Approximately(ActiveUIITem.transform.position.x, uiitem.transform.position.x))
                             {
-                                float distance = (i.transform.position.x - ourX) * sign;
+                                float distance = (uiitem.transform.position.x - currentPos) * sign;
                                 if (distance > 0f)
                                 {
                                     // Vertical offset is weighted fourfold, so an item 1 to the
                                     // side and 0.2 up (score 1.8) beats one 0.5 to the side and
                                     // 0.5 up (score 2.5).
-                                    distance += Mathf.Abs(ActiveUIITem.transform.position.y - i.transform.position.y) * 4f;
-                                    if (distance < score2)
+                                    distance += Mathf.Abs(ActiveUIITem.transform.position.y - uiitem.transform.position.y) * 4f;
+                                    if (distance < bestDistance)
                                     {
-                                        item2 = i;
-                                        score2 = distance;
+                                        candidate = uiitem;
+                                        bestDistance = distance;
                                     }
                                 }
                             }
                         }
-                        if (item2 != null)
+                        if (candidate != null)
                         {
-                            MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
+                            MasterAudio.PlaySoundAndForget("Click");
                             ActiveUIITem.Exit();
-                            ActiveUIITem = item2;
+                            ActiveUIITem = candidate;
                             ActiveUIITem.Select();
                         }
                     }
                     // When nothing lies in that direction, or nothing was selected, focus wraps to
                     // the opposite end.
-                    if (item2 == null)
+                    if (candidate == null)
                     {
-                        float score = 9999999f;
-                        item2 = null;
-                        foreach (tk2dUIItem i in allItems)
+                        float bestDistance = 9999999f;
+                        candidate = null;
+                        foreach (tk2dUIItem uiitem in allItems)
                         {
-                            if (i != ActiveUIITem && i.Selectable != tk2dUIItem.SelectableUI.None && (ActiveUIITem == null || !Mathf.Approximately(ActiveUIITem.transform.position.x, i.transform.position.x)))
+                            if (uiitem != ActiveUIITem && uiitem.Selectable != tk2dUIItem.SelectableUI.None && (ActiveUIITem == null || !Mathf.Approximately(ActiveUIITem.transform.position.x, uiitem.transform.position.x)))
                             {
                                 // Subtracting 9999 keeps the score from depending on the current
                                 // item. With sign > 0 the leftmost item wins, and with sign < 0
                                 // the rightmost.
-                                float distance2 = (i.transform.position.x - 9999f) * sign;
-                                if (distance2 < score)
+                                float distance = (uiitem.transform.position.x - 9999f) * sign;
+                                if (distance < bestDistance)
                                 {
-                                    item2 = i;
-                                    score = distance2;
+                                    candidate = uiitem;
+                                    bestDistance = distance;
                                 }
                             }
                         }
-                        if (item2 != null)
+                        if (candidate != null)
                         {
-                            MasterAudio.PlaySoundAndForget("Click", 1f, null, 0f, null);
+                            MasterAudio.PlaySoundAndForget("Click");
                             if (ActiveUIITem != null)
                             {
                                 ActiveUIITem.Exit();
                             }
-                            ActiveUIITem = item2;
+                            ActiveUIITem = candidate;
                             ActiveUIITem.Select();
                         }
                     }
                     if (ActiveMenu == LanguagesScreen && ActiveUIITem != null && ActiveUIITem.Selectable == tk2dUIItem.SelectableUI.Image)
                     {
-                        float yex = 0f - ActiveUIITem.transform.localPosition.y - 0.0477746f;
-                        LanguagesScreen.GetComponent<tk2dUIScrollableArea>().SetScrollPercentWithoutEvent(yex / 7.5078874f);
+                        float offset = -ActiveUIITem.transform.localPosition.y - 0.0477746f;
+                        LanguagesScreen.GetComponent<tk2dUIScrollableArea>().SetScrollPercentWithoutEvent(offset / 7.5078874f);
                     }
                     if (ActiveMenu == OtherSolbeLix && ActiveUIITem != null && ActiveUIITem.Selectable == tk2dUIItem.SelectableUI.OtherGames)
                     {
-                        float xex = ActiveUIITem.transform.localPosition.x - 0.7946167f;
+                        float offset = ActiveUIITem.transform.localPosition.x - 0.7946167f;
                         // The scroll range grows by 1.75 per other-game entry, less a fixed 2.35,
                         // so the selected game stays in view.
-                        OtherSolbeLix.GetComponent<tk2dUIScrollableArea>().SetScrollPercentWithoutEvent(xex / (-2.35f + (float)otherSolbeLixCount * 1.75f));
+                        OtherSolbeLix.GetComponent<tk2dUIScrollableArea>().SetScrollPercentWithoutEvent(offset / (-2.35f + otherSolbeLixCount * 1.75f));
                     }
                 }
             }

@@ -111,7 +111,6 @@ namespace SolbeLix
 			Transform go;
 			int price;
 			int bonus = (explosionSize-1) * 5;
-			int bonus2 = (explosionTime-1) * 5;
 			GameLogic.instance.UpdateUpgrades();
 			// When both upgrades are at level 5, the whole purchase area is retired. Every price
 			// label and button is pushed to z = -100, the way this screen takes items out of view.
@@ -128,13 +127,13 @@ namespace SolbeLix
 				go.localPosition = new Vector3(go.localPosition.x,go.localPosition.y,-100f);
 				go = UpgradesScreen.Find("BtnUpgradeSize");
 				go.localPosition = new Vector3(go.localPosition.x,go.localPosition.y,-100f);
-				go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.No;
+				go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.None;
 				go = UpgradesScreen.Find("BtnUpgradeTime");
 				go.localPosition = new Vector3(go.localPosition.x,go.localPosition.y,-100f);
-				go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.No;
+				go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.None;
 				go = UpgradesScreen.Find("BtnPurchase");
 				go.localPosition = new Vector3(go.localPosition.x,go.localPosition.y,-100f);
-				go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.No;
+				go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.None;
 				
 				go = UpgradesScreen.Find("upgradeUpgradeSize");
 				go.GetComponent<TextMeshPro>().text = "MAX";
@@ -160,7 +159,7 @@ namespace SolbeLix
 					go.localPosition = new Vector3(go.localPosition.x,go.localPosition.y,-100f);
 					go = UpgradesScreen.Find("BtnUpgradeSize");
 					go.localPosition = new Vector3(go.localPosition.x,go.localPosition.y,-100f);
-					go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.No;
+					go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.None;
 				}
 				else
 				{
@@ -201,7 +200,7 @@ namespace SolbeLix
 					go.localPosition = new Vector3(go.localPosition.x,go.localPosition.y,-100f);
 					go = UpgradesScreen.Find("BtnUpgradeTime");
 					go.localPosition = new Vector3(go.localPosition.x,go.localPosition.y,-100f);
-					go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.No;
+					go.GetComponent<tk2dUIItem>().Selectable = tk2dUIItem.SelectableUI.None;
 				}
 				else
 				{
@@ -266,7 +265,7 @@ namespace SolbeLix
 				// Points are always saved locally. The level is saved to prefs only when nobody is
 				// logged in, or when the logged-in user is the account linked to this device. That
 				// keeps another account's level from overwriting this device's value.
-				ObscuredPrefs.SetInt("ChainPoints",(int)ChainPoints);
+				ObscuredPrefs.SetInt("ChainPoints",ChainPoints);
 				UpdateChainPointsTXT();
 				explosionSize++;
 				
@@ -326,13 +325,13 @@ namespace SolbeLix
 			if(ChainPoints >= cost)
 			{
 				ChainPoints -= cost;
-				ObscuredPrefs.SetInt("ChainPoints",(int)ChainPoints);
+				ObscuredPrefs.SetInt("ChainPoints",ChainPoints);
 				UpdateChainPointsTXT();
 				explosionTime++;
 				
 				if(CBManager.instance.loggedUser == null || ObscuredPrefs.GetString("LinkedAccount") == CBManager.instance.loggedUser.username)
 				{
-					ObscuredPrefs.SetInt("explosionTime",(int)explosionTime);
+					ObscuredPrefs.SetInt("explosionTime",explosionTime);
 					ObscuredPrefs.Save();
 				}
 				ShowSuccess("TXTUPGRADESUCCESS");
@@ -749,12 +748,12 @@ namespace SolbeLix
 			{
 				GlobalRankingsScreen.Find("NoRankings").gameObject.SetActive(false);
 				int i;
-				int number;
+				int scoreValue;
 				CBLeaderboardScore score;
 				Transform rankFlag;
-				TextMeshPro txt;
-				TextMeshPro txt2;
-				TextMeshPro txt3;
+				TextMeshPro txtNumbMesh;
+				TextMeshPro txtUserMesh;
+				TextMeshPro txtScoreMesh;
 				tk2dSprite sprite;
 				bool spriteDone;
 				int spriteId;
@@ -768,21 +767,21 @@ namespace SolbeLix
 					rankFlag.gameObject.name = i.ToString();
 					rankFlag.localPosition = new Vector3(0f,-i*0.15f,-0.1f);
 					
-					txt = rankFlag.Find("1Number").GetComponent<TextMeshPro>();
-					txt.text = "#"+score.rank.ToString();
-					txt2 = rankFlag.Find("2User").GetComponent<TextMeshPro>();
-					txt3 = rankFlag.Find("3Score").GetComponent<TextMeshPro>();
+					txtNumbMesh = rankFlag.Find("1Number").GetComponent<TextMeshPro>();
+					txtNumbMesh.text = "#"+score.rank.ToString();
+					txtUserMesh = rankFlag.Find("2User").GetComponent<TextMeshPro>();
+					txtScoreMesh = rankFlag.Find("3Score").GetComponent<TextMeshPro>();
 					
 					sprite = rankFlag.Find("Flag").GetComponent<tk2dSprite>();
 					spriteDone = false;
 					// An empty username is shown as the localised unknown text.
 					if(score.user.username == String.Empty)
 					{
-						txt2.text = Language.Get("TXTUNKNOWN");
+						txtUserMesh.text = Language.Get("TXTUNKNOWN");
 					}
 					else
 					{
-						txt2.text = score.user.username;
+						txtUserMesh.text = score.user.username;
 					}
 					
 					// A country code with no matching sprite falls back to the Earth sprite.
@@ -803,13 +802,13 @@ namespace SolbeLix
 					// Numeric scores get group separators, for example 12345 becomes "12,345"
 					// under a culture that uses commas. Non-numeric scores are shown as they are.
 					// The level follows in brackets.
-					if(int.TryParse(score.score, out number))
+					if(int.TryParse(score.score, out scoreValue))
 					{
-						txt3.text = number.ToString("N0") + " ("+score.level+")";
+						txtScoreMesh.text = scoreValue.ToString("N0") + " ("+score.level+")";
 					}
 					else
 					{
-						txt3.text = score.score + " ("+score.level+")";
+						txtScoreMesh.text = score.score + " ("+score.level+")";
 						
 					}
 					// The player's own row uses gradient 6 and friends use gradient 2. Others use
@@ -817,26 +816,26 @@ namespace SolbeLix
 					// keep their last material.
 					if(score.user.id == CBManager.instance.loggedUser.id)
 					{
-						txt.fontSharedMaterial = fontGradients[6];
-						txt2.fontSharedMaterial = fontGradients[6];
-						txt3.fontSharedMaterial = fontGradients[6];
+						txtNumbMesh.fontSharedMaterial = fontGradients[6];
+						txtUserMesh.fontSharedMaterial = fontGradients[6];
+						txtScoreMesh.fontSharedMaterial = fontGradients[6];
 					}
 					else if(score.isFriend == false)
 					{
-						if(txt.fontSharedMaterial != fontGradients[1])
+						if(txtNumbMesh.fontSharedMaterial != fontGradients[1])
 						{
-							txt.fontSharedMaterial = fontGradients[1];
-							txt2.fontSharedMaterial = fontGradients[1];
-							txt3.fontSharedMaterial = fontGradients[1];
+							txtNumbMesh.fontSharedMaterial = fontGradients[1];
+							txtUserMesh.fontSharedMaterial = fontGradients[1];
+							txtScoreMesh.fontSharedMaterial = fontGradients[1];
 						}
 					}
 					else
 					{
-						if(txt.fontSharedMaterial != fontGradients[2])
+						if(txtNumbMesh.fontSharedMaterial != fontGradients[2])
 						{
-							txt.fontSharedMaterial = fontGradients[2];
-							txt2.fontSharedMaterial = fontGradients[2];
-							txt3.fontSharedMaterial = fontGradients[2];
+							txtNumbMesh.fontSharedMaterial = fontGradients[2];
+							txtUserMesh.fontSharedMaterial = fontGradients[2];
+							txtScoreMesh.fontSharedMaterial = fontGradients[2];
 						}
 					}
 				}

@@ -298,15 +298,15 @@ namespace SolbeLix
         int shaking = 0;
 
         // Game variables
-        public int explosionSize { get { return (int)_explosionSize; } private set { _explosionSize = value; } }
-        public int explosionTime { get { return (int)_explosionTime; } private set { _explosionTime = value; } }
+        public int explosionSize { get { return _explosionSize; } private set { _explosionSize = value; } }
+        public int explosionTime { get { return _explosionTime; } private set { _explosionTime = value; } }
         long initTime;
         CBLeaderboard Rankings;
 
         ObscuredInt _accountRecord;
         int accountRecord {
             get { return _accountRecord; }
-            set { if (value > (int)_accountRecord) { _accountRecord = value; UpdatePowerUpsAvailable(); } }
+            set { if (value > _accountRecord) { _accountRecord = value; UpdatePowerUpsAvailable(); } }
         }
 
         public bool loadingMenu { get { return _loadingMenu; } private set { _loadingMenu = value; } }
@@ -346,7 +346,6 @@ namespace SolbeLix
 
         MenuStone[] menuStones = new MenuStone[21];
 
-        static Dictionary<string, int> es;
 
         #region MonoBehaviour functions
 
@@ -435,7 +434,7 @@ namespace SolbeLix
                 score = intScore.ToString("N0");
             }
 
-            int seconds = Mathf.Max(3600, Mathf.FloorToInt(48*3600 - (int)new TimeSpan(DateTime.Now.Ticks - initTime).TotalSeconds));
+            int seconds = Mathf.Max(3600, Mathf.FloorToInt(hoursForNotification*3600 - (int)new TimeSpan(DateTime.Now.Ticks - initTime).TotalSeconds));
 
             SetLocalNotification(string.Format(Language.Get("TXTNOTIFICATIONSTICK"), position.ToString(), score), seconds, eNotificationRepeatInterval.NONE);
         }
@@ -444,7 +443,7 @@ namespace SolbeLix
 
         #region Notifications
 
-        VoxelBusters.NativePlugins.CrossPlatformNotification CreateNotification(string message, long _fireAfterSec, eNotificationRepeatInterval _repeatInterval)
+        CrossPlatformNotification CreateNotification(string message, long _fireAfterSec, eNotificationRepeatInterval _repeatInterval)
         {
 
             // Generic notification elements
@@ -633,9 +632,8 @@ namespace SolbeLix
 
         void ApplyPurchasedItem()
         {
-            string purchasedIAP = purchasingIAP;
             menuTransition = false;
-            if (purchasedIAP == ChainPoints25)
+            if (purchasingIAP == ChainPoints25)
             {
                 ChainPoints += 25;
                 UpdateChainPointsTXT();
@@ -645,7 +643,7 @@ namespace SolbeLix
                 StartCoroutine(ReturnToMainMenu());
                 return;
             }
-            if (purchasedIAP == ChainPoints250)
+            if (purchasingIAP == ChainPoints250)
             {
                 ChainPoints += 250;
                 UpdateChainPointsTXT();
@@ -655,7 +653,7 @@ namespace SolbeLix
                 StartCoroutine(ReturnToMainMenu());
                 return;
             }
-            if (purchasedIAP == ChainPoints2500)
+            if (purchasingIAP == ChainPoints2500)
             {
                 ChainPoints += 2500;
                 UpdateChainPointsTXT();
@@ -665,7 +663,7 @@ namespace SolbeLix
                 StartCoroutine(ReturnToMainMenu());
                 return;
             }
-            if (purchasedIAP == ChainPoints25000)
+            if (purchasingIAP == ChainPoints25000)
             {
                 ChainPoints += 25000;
                 UpdateChainPointsTXT();

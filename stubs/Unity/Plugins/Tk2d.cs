@@ -67,8 +67,6 @@ public class tk2dUIItem : MonoBehaviour
 	public enum SelectableUI
 	{
 		None,
-		NotSelectable = None,
-		No = None,
 		Button,
 		HorizontalScrollbar,
 		VerticalScrollbar,
