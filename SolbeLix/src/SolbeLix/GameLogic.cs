@@ -507,7 +507,7 @@ namespace SolbeLix
             }
             // Every explosion slot is cleared, so the first tap always lands in slot 0 and
             // free-slot searches start clean.
-            for (i = 0; i < 61; i++)
+            for (i = 0; i < this.explosions.Length; i++)
             {
                 this.explosions[i] = null;
             }
@@ -686,7 +686,7 @@ namespace SolbeLix
 			        col = new Color(1,1,1,1);
 			        break;
             }
-            newTXT.GetComponent<scoreTXTup>().setScore(score.ToString(), col);
+            newTXT.GetComponent<scoreTXTup>().setScore(score, col);
         }
 
         private void newBigScoreTXT(string score, Vector3 pos)
@@ -722,20 +722,20 @@ namespace SolbeLix
 			        col = new Color(1,1,1,1);
 			        break;
             }
-            newTXT.GetComponent<scoreTXTup>().setBigScore(score.ToString(), col);
+            newTXT.GetComponent<scoreTXTup>().setBigScore(score, col);
         }
 
         private void ProcessLogic()
         {
             // This is true if any explosion was live at the start of this frame. The level ends on
             // the first frame that finds none after the shot.
-            bool lastExplosionOut = false;
+            bool anyExplosionLive = false;
             for (int i = 0; i < maxExplosions; i++)
             {
                 Explosion explos = this.explosions[i];
                 if (explos != null)
                 {
-                    lastExplosionOut = true;
+                    anyExplosionLive = true;
                     float expSize;
                     if (explos.initialPoweredUp)
                     {
@@ -810,7 +810,7 @@ namespace SolbeLix
                 }
             }
             this.moveStones();
-            if (shot && !lastExplosionOut)
+            if (shot && !anyExplosionLive)
             {
                 endLevelTimeElapsed = 0.0f;
                 endLevelStep = 0;
