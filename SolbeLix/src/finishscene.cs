@@ -12,7 +12,6 @@ public class finishscene : MonoBehaviour
 	private GUITexture blackScreen;
 	private bool called;
 	float alpha;
-	private float i;
 
 	AsyncOperation asyncScene;
 
@@ -22,7 +21,7 @@ public class finishscene : MonoBehaviour
 		// Scene 1 loads in the background but waits to activate until the fade ends.
 		asyncScene.allowSceneActivation = false;
 
-		FB.Init( OnInitComplete, null, null);
+		FB.Init( OnInitComplete);
 	}
 
 	void Awake()

@@ -19,7 +19,7 @@ public class scoreTXTup : MonoBehaviour {
         alpha = 1.0f;
         text.text = score;
         // The given colour at the bottom blends to white at the top.
-        TMPro.VertexGradient vertexGradient = new TMPro.VertexGradient();
+        VertexGradient vertexGradient = new VertexGradient();
         vertexGradient.bottomLeft = color;
         vertexGradient.bottomRight = color;
         vertexGradient.topLeft = Color.white;
@@ -34,7 +34,7 @@ public class scoreTXTup : MonoBehaviour {
         timeToHide = 2.0f;
         alpha = 1.0f;
         text.text = score;
-        TMPro.VertexGradient vertexGradient = new TMPro.VertexGradient();
+        VertexGradient vertexGradient = new VertexGradient();
         vertexGradient.bottomLeft = color;
         vertexGradient.bottomRight = color;
         vertexGradient.topLeft = Color.white;

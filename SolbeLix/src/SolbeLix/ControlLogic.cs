@@ -12,7 +12,6 @@ namespace SolbeLix {
 		public float padY {get; private set;}
 		public float padRepeat {get; private set;}
 
-		//first
 		void Awake () {
 			// The last instance to wake replaces any earlier one.
 			_instance = this;
