@@ -47,19 +47,19 @@ public class CBInventory {
 	}
 
 
-	public virtual void fromHashtable( Hashtable params2 ) {
-		if( params2 != null ) {
-			if( params2.ContainsKey( "Id" ) && params2["Id"] != null ) {
-				long.TryParse( params2["Id"].ToString(), out _id );
+	public virtual void fromHashtable( Hashtable data ) {
+		if( data != null ) {
+			if( data.ContainsKey( "Id" ) && data["Id"] != null ) {
+				long.TryParse( data["Id"].ToString(), out _id );
 			}
-			if( params2.ContainsKey( "Name" ) && params2["Name"] != null ) {
-				_name = params2["Name"].ToString();
+			if( data.ContainsKey( "Name" ) && data["Name"] != null ) {
+				_name = data["Name"].ToString();
 			}
-			if( params2.ContainsKey( "Quantity" ) && params2["Quantity"] != null ) {
-				int.TryParse( params2["Quantity"].ToString(), out _quantity );
+			if( data.ContainsKey( "Quantity" ) && data["Quantity"] != null ) {
+				int.TryParse( data["Quantity"].ToString(), out _quantity );
 			}
-			if( params2.ContainsKey( "CustomData" ) && params2["CustomData"] != null ) {
-				_customData = params2["CustomData"] as Hashtable ?? params2["CustomData"].ToString().hashtableFromJson() ?? _customData;
+			if( data.ContainsKey( "CustomData" ) && data["CustomData"] != null ) {
+				_customData = data["CustomData"] as Hashtable ?? data["CustomData"].ToString().hashtableFromJson() ?? _customData;
 			}
 		}
 	}

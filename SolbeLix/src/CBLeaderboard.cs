@@ -94,20 +94,20 @@ public class CBLeaderboard {
 
 
 	public virtual void fromJson( string jsonString ) {
-		Hashtable params2 = jsonString.hashtableFromJson();
+		Hashtable data = jsonString.hashtableFromJson();
 		// Unparseable JSON leaves every field as it was, and absent or null keys keep their
 		// current values, so a partial payload only overwrites what it carries.
-		if( params2 != null ) {
-			if( params2.ContainsKey( "Id" ) && params2["Id"] != null ) {
+		if( data != null ) {
+			if( data.ContainsKey( "Id" ) && data["Id"] != null ) {
 				// If the Id text fails to parse, TryParse writes 0 into _id and replaces any
 				// earlier id.
-				long.TryParse( params2["Id"].ToString(), out _id );
+				long.TryParse( data["Id"].ToString(), out _id );
 			}
-			if( params2.ContainsKey( "Title" ) && params2["Title"] != null ) {
-				_title = params2["Title"].ToString();
+			if( data.ContainsKey( "Title" ) && data["Title"] != null ) {
+				_title = data["Title"].ToString();
 			}
-			if( params2.ContainsKey( "Description" ) && params2["Description"] != null ) {
-				_description = params2["Description"].ToString();
+			if( data.ContainsKey( "Description" ) && data["Description"] != null ) {
+				_description = data["Description"].ToString();
 			}
 		}
 	}

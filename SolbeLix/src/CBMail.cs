@@ -27,10 +27,10 @@ public class CBMail {
 	}
 
 
-	public virtual void fromHashtable( Hashtable params2 ) {
-		if( params2 != null ) {
-			if( params2.ContainsKey( "Id" ) && params2["Id"] != null ) {
-				long.TryParse( params2["Id"].ToString(), out _id );
+	public virtual void fromHashtable( Hashtable data ) {
+		if( data != null ) {
+			if( data.ContainsKey( "Id" ) && data["Id"] != null ) {
+				long.TryParse( data["Id"].ToString(), out _id );
 			}
 		}
 	}

@@ -492,9 +492,9 @@ public class CBManager : MonoBehaviour
 		});
 	}
 
-	public virtual void CreateUserFB(string acess_token, string username, Hashtable customData = null)
+	public virtual void CreateUserFB(string access_token, string username, Hashtable customData = null)
 	{
-		CreateUserFB<CBUser>(acess_token, username, customData);
+		CreateUserFB<CBUser>(access_token, username, customData);
 	}
 	
 	public virtual void CreateUserFB<T>(string access_token, string username, Hashtable customData) where T : CBUser, new()
@@ -1821,7 +1821,7 @@ public class CBManager : MonoBehaviour
 		
 		CallWebservice(GetUrl("user_files.php"), form, delegate(string text, string error)
 		               {
-			List<T> definitions = new List<T>();
+			List<T> userFiles = new List<T>();
 			
 			if (string.IsNullOrEmpty(error))
 			{
@@ -1836,10 +1836,10 @@ public class CBManager : MonoBehaviour
 						{
 							foreach (Hashtable result in results)
 							{
-								T definition = new T();
-								definition.fromHashtable(result);
+								T userFile = new T();
+								userFile.fromHashtable(result);
 								
-								definitions.Add(definition);
+								userFiles.Add(userFile);
 							}
 						}
 					}
@@ -1847,7 +1847,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnUserFilesLoaded!= null)
-				OnUserFilesLoaded(definitions.ToArray(), error);
+				OnUserFilesLoaded(userFiles.ToArray(), error);
 		});
 	}
 

@@ -56,24 +56,24 @@ public class CBUser {
 	}
 
 
-	public virtual void fromHashtable( Hashtable params2 ) {
+	public virtual void fromHashtable( Hashtable data ) {
 		// Absent or null keys keep their current values, as in CBLeaderboard.
-		if( params2 != null ) {
-			if( params2.ContainsKey( "Id" ) && params2["Id"] != null ) {
-				long.TryParse( params2["Id"].ToString(), out _id );
+		if( data != null ) {
+			if( data.ContainsKey( "Id" ) && data["Id"] != null ) {
+				long.TryParse( data["Id"].ToString(), out _id );
 			}
-			if( params2.ContainsKey( "Username" ) && params2["Username"] != null ) {
-				_username = params2["Username"].ToString();
+			if( data.ContainsKey( "Username" ) && data["Username"] != null ) {
+				_username = data["Username"].ToString();
 			}
-			if( params2.ContainsKey( "GUID" ) && params2["GUID"] != null ) {
-				_sessionToken = params2["GUID"].ToString();
+			if( data.ContainsKey( "GUID" ) && data["GUID"] != null ) {
+				_sessionToken = data["GUID"].ToString();
 			}
-			if( params2.ContainsKey( "CountryCode" ) && params2["CountryCode"] != null ) {
-				_countryCode = params2["CountryCode"].ToString();
+			if( data.ContainsKey( "CountryCode" ) && data["CountryCode"] != null ) {
+				_countryCode = data["CountryCode"].ToString();
 			}
-			if( params2.ContainsKey( "CustomData" ) && params2["CustomData"] != null ) {
+			if( data.ContainsKey( "CustomData" ) && data["CustomData"] != null ) {
 				// The backend sends the custom data either as an object or as its JSON text.
-				_customData = params2["CustomData"] as Hashtable ?? params2["CustomData"].ToString().hashtableFromJson() ?? _customData;
+				_customData = data["CustomData"] as Hashtable ?? data["CustomData"].ToString().hashtableFromJson() ?? _customData;
 			}
 		}
 	}
