@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A CBAchievement is an achievement of the backend, with the user's progress.
 /// </summary>
-[System.Serializable]
+[Serializable]
 public class CBAchievement {
 	long _id;
 

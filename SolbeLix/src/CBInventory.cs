@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A CBInventory is one item a user holds in a game's inventory on the backend.
 /// </summary>
-[System.Serializable]
+[Serializable]
 public class CBInventory {
 	long _id;
 	string _name = string.Empty;

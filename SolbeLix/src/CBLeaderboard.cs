@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A CBLeaderboard represents a leaderboard from the ChartBoost backend.
 /// </summary>
-[System.Serializable]
+[Serializable]
 public class CBLeaderboard {
 	long _id;
 	string _title = string.Empty;

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A CBMail is a mail message between users of the backend.
 /// </summary>
-[System.Serializable]
+[Serializable]
 public class CBMail {
 	long _id;
 

@@ -71,40 +71,40 @@ public class CBManager : MonoBehaviour
 	//
 	// Event Handlers
 	//
-	public CBManager.UserLoggedHandler OnLogin;
-	public CBManager.UserLoggedHandler OnLoginFB;
-	public CBManager.UserLogoutHandler OnLogout;
-	public CBManager.UserCreatedHandler OnCreateUser;
-	public CBManager.UserCreatedHandler OnCreateUserFB;
-	public CBManager.UserUpdatedHandler OnUpdateUser;
-	public CBManager.UserDeletedHandler OnDeleteUser;
-	public CBManager.UserLoadedHandler OnUserLoaded;
-	public CBManager.UserExistsHandler OnUserExists;
-	public CBManager.LeaderboardLoadedHandler OnLeaderboardLoaded;
-	public CBManager.LeaderboardHighscoreHandler OnLeaderboardHighscore;
-	public CBManager.LeaderboardFriendHighscoreHandler OnLeaderboardFriendHighscore;
-	public CBManager.LeaderboardOwnHighscoreHandler OnLeaderboardOwnHighscore;
-	public CBManager.LeaderboardScoreHandler OnLeaderboardScore;
-	public CBManager.LeaderboardCheckScorePosHandler OnLeaderboardCheckScorePos;
-	public CBManager.LeaderboardHighscoreForAccountHandler OnLeaderboardHighscoreForAccount;
-	public CBManager.LeaderboardDailyPrizeHandler OnLeaderboardDailyPrize;
-	public CBManager.AchievementsLoadedHandler OnAchievementsLoaded;
-	public CBManager.AchievementsProgressHandler OnAchievementProgress;
-	public CBManager.FriendsLoadedHandler OnContactsLoaded;
-	public CBManager.FriendsLoadedHandler OnNewFBFriendsLoaded;
-	public CBManager.FriendAddedHandler OnContactAdded;
-	public CBManager.FriendRemovedHandler OnContactRemoved;
-	public CBManager.InventoryLoadedHandler OnInventoryLoaded;
-	public CBManager.InventoryUpdatedHandler OnInventoryUpdated;
-	public CBManager.InventoryRemovedHandler OnInventoryRemoved;
-	public CBManager.UserFilesLoadedHandler OnUserFilesLoaded;
-	public CBManager.UserFileUpdatedHandler OnUserFileUpdated;
-	public CBManager.UserFileRemovedHandler OnUserFileRemoved;
-	public CBManager.NewsLoadedHandler OnNewsLoaded;
-	public CBManager.MailLoadedHandler OnMailLoaded;
-	public CBManager.MailSendHandler OnMailSend;
-	public CBManager.MailReadHandler OnMailRead;
-	public CBManager.MailRemovedHandler OnMailRemoved;
+	public UserLoggedHandler OnLogin;
+	public UserLoggedHandler OnLoginFB;
+	public UserLogoutHandler OnLogout;
+	public UserCreatedHandler OnCreateUser;
+	public UserCreatedHandler OnCreateUserFB;
+	public UserUpdatedHandler OnUpdateUser;
+	public UserDeletedHandler OnDeleteUser;
+	public UserLoadedHandler OnUserLoaded;
+	public UserExistsHandler OnUserExists;
+	public LeaderboardLoadedHandler OnLeaderboardLoaded;
+	public LeaderboardHighscoreHandler OnLeaderboardHighscore;
+	public LeaderboardFriendHighscoreHandler OnLeaderboardFriendHighscore;
+	public LeaderboardOwnHighscoreHandler OnLeaderboardOwnHighscore;
+	public LeaderboardScoreHandler OnLeaderboardScore;
+	public LeaderboardCheckScorePosHandler OnLeaderboardCheckScorePos;
+	public LeaderboardHighscoreForAccountHandler OnLeaderboardHighscoreForAccount;
+	public LeaderboardDailyPrizeHandler OnLeaderboardDailyPrize;
+	public AchievementsLoadedHandler OnAchievementsLoaded;
+	public AchievementsProgressHandler OnAchievementProgress;
+	public FriendsLoadedHandler OnContactsLoaded;
+	public FriendsLoadedHandler OnNewFBFriendsLoaded;
+	public FriendAddedHandler OnContactAdded;
+	public FriendRemovedHandler OnContactRemoved;
+	public InventoryLoadedHandler OnInventoryLoaded;
+	public InventoryUpdatedHandler OnInventoryUpdated;
+	public InventoryRemovedHandler OnInventoryRemoved;
+	public UserFilesLoadedHandler OnUserFilesLoaded;
+	public UserFileUpdatedHandler OnUserFileUpdated;
+	public UserFileRemovedHandler OnUserFileRemoved;
+	public NewsLoadedHandler OnNewsLoaded;
+	public MailLoadedHandler OnMailLoaded;
+	public MailSendHandler OnMailSend;
+	public MailReadHandler OnMailRead;
+	public MailRemovedHandler OnMailRemoved;
 
 	//
 	// Public Properties
@@ -256,7 +256,7 @@ public class CBManager : MonoBehaviour
 			return;
 		}
 		
-		string currentTime = System.DateTime.Now.Ticks.ToString();
+		string currentTime = DateTime.Now.Ticks.ToString();
 		string hash = EncryptSHA1(currentTime + ((loggedUser == null) ? string.Empty : loggedUser.sessionToken) + secretKey);
 		
 		form.AddField("sig_time", currentTime);
@@ -387,7 +387,7 @@ public class CBManager : MonoBehaviour
 			}
 
 			if (OnCreateUser!= null)
-				OnCreateUser((CBUser)user, error);
+				OnCreateUser(user, error);
 		});
 	}
 
@@ -439,7 +439,7 @@ public class CBManager : MonoBehaviour
 			}
 
 			if (OnLogin!= null)
-				OnLogin((CBUser)user, error);
+				OnLogin(user, error);
 		});
 	}
 
@@ -488,7 +488,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnLoginFB!= null)
-				OnLoginFB((CBUser)user, error);
+				OnLoginFB(user, error);
 		});
 	}
 
@@ -539,7 +539,7 @@ public class CBManager : MonoBehaviour
 			}
 
 			if (OnCreateUserFB!= null)
-				OnCreateUserFB((CBUser)user, error);
+				OnCreateUserFB(user, error);
 		});
 	}
 
@@ -598,7 +598,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnUpdateUser!= null)
-				OnUpdateUser((CBUser)updatedUser, error);
+				OnUpdateUser(updatedUser, error);
 		});
 	}
 
@@ -685,7 +685,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnUserLoaded!= null)
-				OnUserLoaded((CBUser)user, error);
+				OnUserLoaded(user, error);
 		});
 	}
 
@@ -786,7 +786,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnLeaderboardLoaded!= null)
-				OnLeaderboardLoaded((CBLeaderboard)leaderboard, error);
+				OnLeaderboardLoaded(leaderboard, error);
 		});
 	}
 
@@ -1179,7 +1179,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnLeaderboardHighscoreForAccount!= null)
-				OnLeaderboardHighscoreForAccount((CBLeaderboardScore)score, position, error);
+				OnLeaderboardHighscoreForAccount(score, position, error);
 		});
 	}
 

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A CBNews is a news item of the backend.
 /// </summary>
-[System.Serializable]
+[Serializable]
 public class CBNews {
 	long _id;
 

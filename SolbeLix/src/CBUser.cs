@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A CBUser represents a user account of the backend.
 /// </summary>
-[System.Serializable]
+[Serializable]
 public class CBUser {
 	long _id;
 	string _username = string.Empty;

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A CBUserFile is a file a user keeps on the backend.
 /// </summary>
-[System.Serializable]
+[Serializable]
 public class CBUserFile {
 	long _id;
 
