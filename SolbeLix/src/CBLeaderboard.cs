@@ -83,7 +83,7 @@ public class CBLeaderboard {
 	/// <param name="score">Score.</param>
 	public virtual void Score( string score ) {
 		// Unlike the queries, this hands over the whole instance rather than just _id.
-		CBManager.instance.LeaderboardScore( this, score, string.Empty );
+		CBManager.instance.LeaderboardScore( this, score );
 	}
 
 

@@ -1016,8 +1016,7 @@ public class CBManager : MonoBehaviour
 								score.Initialize(scoreItem["Rank"].ToString(),
 								                 new CBUser(scoreItem["User"].ToString()),
 								                 scoreItem["Score"].ToString(),
-								                 scoreItem["Level"].ToString(),
-								                 0);
+								                 scoreItem["Level"].ToString());
 								
 								highscores.Add(score);
 							}
@@ -1096,8 +1095,7 @@ public class CBManager : MonoBehaviour
 								score.Initialize(scoreItem["Rank"].ToString(),
 								                 _loggedUser,
 								                 scoreItem["Score"].ToString(),
-								                 scoreItem["Level"].ToString(),
-								                 0);
+								                 scoreItem["Level"].ToString());
 								
 								highscores.Add(score);
 							}
@@ -1167,8 +1165,7 @@ public class CBManager : MonoBehaviour
 						score.Initialize(data["Rank"].ToString(), 
 						                   user, 
 						                   data["Score"].ToString(), 
-						                   data["Level"].ToString(),
-						                   0);
+						                   data["Level"].ToString());
 					}
 
 					if (data.ContainsKey("position"))
