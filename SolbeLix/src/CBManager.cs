@@ -71,40 +71,40 @@ public class CBManager : MonoBehaviour
 	//
 	// Event Handlers
 	//
-	public CBManager.UserLoggedHandler OnLogin;
-	public CBManager.UserLoggedHandler OnLoginFB;
-	public CBManager.UserLogoutHandler OnLogout;
-	public CBManager.UserCreatedHandler OnCreateUser;
-	public CBManager.UserCreatedHandler OnCreateUserFB;
-	public CBManager.UserUpdatedHandler OnUpdateUser;
-	public CBManager.UserDeletedHandler OnDeleteUser;
-	public CBManager.UserLoadedHandler OnUserLoaded;
-	public CBManager.UserExistsHandler OnUserExists;
-	public CBManager.LeaderboardLoadedHandler OnLeaderboardLoaded;
-	public CBManager.LeaderboardHighscoreHandler OnLeaderboardHighscore;
-	public CBManager.LeaderboardFriendHighscoreHandler OnLeaderboardFriendHighscore;
-	public CBManager.LeaderboardOwnHighscoreHandler OnLeaderboardOwnHighscore;
-	public CBManager.LeaderboardScoreHandler OnLeaderboardScore;
-	public CBManager.LeaderboardCheckScorePosHandler OnLeaderboardCheckScorePos;
-	public CBManager.LeaderboardHighscoreForAccountHandler OnLeaderboardHighscoreForAccount;
-	public CBManager.LeaderboardDailyPrizeHandler OnLeaderboardDailyPrize;
-	public CBManager.AchievementsLoadedHandler OnAchievementsLoaded;
-	public CBManager.AchievementsProgressHandler OnAchievementProgress;
-	public CBManager.FriendsLoadedHandler OnContactsLoaded;
-	public CBManager.FriendsLoadedHandler OnNewFBFriendsLoaded;
-	public CBManager.FriendAddedHandler OnContactAdded;
-	public CBManager.FriendRemovedHandler OnContactRemoved;
-	public CBManager.InventoryLoadedHandler OnInventoryLoaded;
-	public CBManager.InventoryUpdatedHandler OnInventoryUpdated;
-	public CBManager.InventoryRemovedHandler OnInventoryRemoved;
-	public CBManager.UserFilesLoadedHandler OnUserFilesLoaded;
-	public CBManager.UserFileUpdatedHandler OnUserFileUpdated;
-	public CBManager.UserFileRemovedHandler OnUserFileRemoved;
-	public CBManager.NewsLoadedHandler OnNewsLoaded;
-	public CBManager.MailLoadedHandler OnMailLoaded;
-	public CBManager.MailSendHandler OnMailSend;
-	public CBManager.MailReadHandler OnMailRead;
-	public CBManager.MailRemovedHandler OnMailRemoved;
+	public UserLoggedHandler OnLogin;
+	public UserLoggedHandler OnLoginFB;
+	public UserLogoutHandler OnLogout;
+	public UserCreatedHandler OnCreateUser;
+	public UserCreatedHandler OnCreateUserFB;
+	public UserUpdatedHandler OnUpdateUser;
+	public UserDeletedHandler OnDeleteUser;
+	public UserLoadedHandler OnUserLoaded;
+	public UserExistsHandler OnUserExists;
+	public LeaderboardLoadedHandler OnLeaderboardLoaded;
+	public LeaderboardHighscoreHandler OnLeaderboardHighscore;
+	public LeaderboardFriendHighscoreHandler OnLeaderboardFriendHighscore;
+	public LeaderboardOwnHighscoreHandler OnLeaderboardOwnHighscore;
+	public LeaderboardScoreHandler OnLeaderboardScore;
+	public LeaderboardCheckScorePosHandler OnLeaderboardCheckScorePos;
+	public LeaderboardHighscoreForAccountHandler OnLeaderboardHighscoreForAccount;
+	public LeaderboardDailyPrizeHandler OnLeaderboardDailyPrize;
+	public AchievementsLoadedHandler OnAchievementsLoaded;
+	public AchievementsProgressHandler OnAchievementProgress;
+	public FriendsLoadedHandler OnContactsLoaded;
+	public FriendsLoadedHandler OnNewFBFriendsLoaded;
+	public FriendAddedHandler OnContactAdded;
+	public FriendRemovedHandler OnContactRemoved;
+	public InventoryLoadedHandler OnInventoryLoaded;
+	public InventoryUpdatedHandler OnInventoryUpdated;
+	public InventoryRemovedHandler OnInventoryRemoved;
+	public UserFilesLoadedHandler OnUserFilesLoaded;
+	public UserFileUpdatedHandler OnUserFileUpdated;
+	public UserFileRemovedHandler OnUserFileRemoved;
+	public NewsLoadedHandler OnNewsLoaded;
+	public MailLoadedHandler OnMailLoaded;
+	public MailSendHandler OnMailSend;
+	public MailReadHandler OnMailRead;
+	public MailRemovedHandler OnMailRemoved;
 
 	//
 	// Public Properties
@@ -256,7 +256,7 @@ public class CBManager : MonoBehaviour
 			return;
 		}
 		
-		string currentTime = System.DateTime.Now.Ticks.ToString();
+		string currentTime = DateTime.Now.Ticks.ToString();
 		string hash = EncryptSHA1(currentTime + ((loggedUser == null) ? string.Empty : loggedUser.sessionToken) + secretKey);
 		
 		form.AddField("sig_time", currentTime);
@@ -387,7 +387,7 @@ public class CBManager : MonoBehaviour
 			}
 
 			if (OnCreateUser!= null)
-				OnCreateUser((CBUser)user, error);
+				OnCreateUser(user, error);
 		});
 	}
 
@@ -439,7 +439,7 @@ public class CBManager : MonoBehaviour
 			}
 
 			if (OnLogin!= null)
-				OnLogin((CBUser)user, error);
+				OnLogin(user, error);
 		});
 	}
 
@@ -488,13 +488,13 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnLoginFB!= null)
-				OnLoginFB((CBUser)user, error);
+				OnLoginFB(user, error);
 		});
 	}
 
-	public virtual void CreateUserFB(string acess_token, string username, Hashtable customData = null)
+	public virtual void CreateUserFB(string access_token, string username, Hashtable customData = null)
 	{
-		CreateUserFB<CBUser>(acess_token, username, customData);
+		CreateUserFB<CBUser>(access_token, username, customData);
 	}
 	
 	public virtual void CreateUserFB<T>(string access_token, string username, Hashtable customData) where T : CBUser, new()
@@ -539,7 +539,7 @@ public class CBManager : MonoBehaviour
 			}
 
 			if (OnCreateUserFB!= null)
-				OnCreateUserFB((CBUser)user, error);
+				OnCreateUserFB(user, error);
 		});
 	}
 
@@ -598,7 +598,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnUpdateUser!= null)
-				OnUpdateUser((CBUser)updatedUser, error);
+				OnUpdateUser(updatedUser, error);
 		});
 	}
 
@@ -685,7 +685,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnUserLoaded!= null)
-				OnUserLoaded((CBUser)user, error);
+				OnUserLoaded(user, error);
 		});
 	}
 
@@ -786,7 +786,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnLeaderboardLoaded!= null)
-				OnLeaderboardLoaded((CBLeaderboard)leaderboard, error);
+				OnLeaderboardLoaded(leaderboard, error);
 		});
 	}
 
@@ -1016,8 +1016,7 @@ public class CBManager : MonoBehaviour
 								score.Initialize(scoreItem["Rank"].ToString(),
 								                 new CBUser(scoreItem["User"].ToString()),
 								                 scoreItem["Score"].ToString(),
-								                 scoreItem["Level"].ToString(),
-								                 0);
+								                 scoreItem["Level"].ToString());
 								
 								highscores.Add(score);
 							}
@@ -1096,8 +1095,7 @@ public class CBManager : MonoBehaviour
 								score.Initialize(scoreItem["Rank"].ToString(),
 								                 _loggedUser,
 								                 scoreItem["Score"].ToString(),
-								                 scoreItem["Level"].ToString(),
-								                 0);
+								                 scoreItem["Level"].ToString());
 								
 								highscores.Add(score);
 							}
@@ -1167,8 +1165,7 @@ public class CBManager : MonoBehaviour
 						score.Initialize(data["Rank"].ToString(), 
 						                   user, 
 						                   data["Score"].ToString(), 
-						                   data["Level"].ToString(),
-						                   0);
+						                   data["Level"].ToString());
 					}
 
 					if (data.ContainsKey("position"))
@@ -1179,7 +1176,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnLeaderboardHighscoreForAccount!= null)
-				OnLeaderboardHighscoreForAccount((CBLeaderboardScore)score, position, error);
+				OnLeaderboardHighscoreForAccount(score, position, error);
 		});
 	}
 
@@ -1821,7 +1818,7 @@ public class CBManager : MonoBehaviour
 		
 		CallWebservice(GetUrl("user_files.php"), form, delegate(string text, string error)
 		               {
-			List<T> definitions = new List<T>();
+			List<T> userFiles = new List<T>();
 			
 			if (string.IsNullOrEmpty(error))
 			{
@@ -1836,10 +1833,10 @@ public class CBManager : MonoBehaviour
 						{
 							foreach (Hashtable result in results)
 							{
-								T definition = new T();
-								definition.fromHashtable(result);
+								T userFile = new T();
+								userFile.fromHashtable(result);
 								
-								definitions.Add(definition);
+								userFiles.Add(userFile);
 							}
 						}
 					}
@@ -1847,7 +1844,7 @@ public class CBManager : MonoBehaviour
 			}
 			
 			if (OnUserFilesLoaded!= null)
-				OnUserFilesLoaded(definitions.ToArray(), error);
+				OnUserFilesLoaded(userFiles.ToArray(), error);
 		});
 	}
 
